@@ -125,6 +125,11 @@ namespace RacerLevelEditor
             
         }
 
+        public override void Draw(SpriteBatch sprite, Vector2 scroll, float scale, Texture2D nullTexture, Color color, float gridSize, SpriteSheet spriteSheet)
+        {
+            DrawLine(sprite, scroll, scale, nullTexture, gridSize, color);
+        }
+
         public override void DrawDebugText(SpriteBatch sprite, SpriteFont font, Vector2 startPosition)
         {
             sprite.DrawString(font, "Location: " + m_location.ToString(), startPosition, Color.White, 0, Vector2.Zero, .5f, SpriteEffects.None, 0);

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -23,7 +22,7 @@ namespace RacerLevelEditor
 			remove { _stateChanged -= value; }
 		}
 
-		public static void FireStateChangedEvent(GUIState objectWhoFired, string TypeToSetFocus, int extraInfo)
+		public static void FireStateChangedEvent(GUIState objectWhoFired, string TypeToSetFocus, int extraInfo = 0)
 		{
 			//If there is anything to notify, notify everything that's listening
 			if (_stateChanged != null)

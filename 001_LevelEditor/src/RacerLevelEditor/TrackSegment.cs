@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using Template;
+using SnapStyle = RacerLevelEditor.Template.SnapStyle;
 
 namespace RacerLevelEditor
 {

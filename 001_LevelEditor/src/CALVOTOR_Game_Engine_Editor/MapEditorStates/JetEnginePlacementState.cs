@@ -148,7 +148,7 @@ namespace RacerLevelEditor
         {
             base.DeletePressed(sender, e);
 
-            if (HasFocus && m_editorInput.EditMode == EditMode.Normal &&
+            if (HasFocus && m_editorInput.EditMode == EditorInput.EditingMode.Regular &&
                 m_currentSubState != JetEngineSubStates.EditForce && m_currentSubState != JetEngineSubStates.EditRotation)
             {
                 if (m_currentSubState != JetEngineSubStates.RotateJetEngine)

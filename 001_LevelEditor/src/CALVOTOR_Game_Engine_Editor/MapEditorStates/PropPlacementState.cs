@@ -115,7 +115,7 @@ namespace RacerLevelEditor
         {
             base.DeletePressed(sender, e);
 
-            if (HasFocus && m_editorInput.EditMode == EditMode.Normal)
+            if (HasFocus && m_editorInput.EditMode == EditorInput.EditingMode.Regular)
             {
                 if (m_currentPropIndex > -1)
                 {

@@ -75,7 +75,7 @@ namespace RacerLevelEditor
 			m_sprite.End();
         }
 
-        public Boolean DrawClickText(float x, float y, string text, float mouseX, float mouseY, Boolean mouseClick)
+        public Boolean DrawClickText(float x, float y, string text, float mouseX, float mouseY, Boolean mouseClick = false)
         {
             return DrawClickText(x, y, text, mouseX, mouseY, Color.White, mouseClick);
         }

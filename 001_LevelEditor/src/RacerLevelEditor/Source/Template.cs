@@ -228,6 +228,10 @@ namespace RacerLevelEditor
             {
                 SetFlagOn(Flags.Corkscrew);
             }
+            else if (templateName.Contains("prop"))
+            {
+                SetFlagOn(Flags.Prop);
+            }
             else
             {
                 SetFlagOn(Flags.Regular);

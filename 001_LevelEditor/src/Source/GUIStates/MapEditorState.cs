@@ -446,7 +446,7 @@ namespace RacerLevelEditor
 
                 if (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_parentGUI.SelectedSegment].GetType().ToString() == typeof(Checkpoint).ToString())
                 {
-                    this.RemoveSegment((m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_parentGUI.SelectedSegment] as Checkpoint).TemplateIndex);
+                    this.RemoveSegment((m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_parentGUI.SelectedSegment] as Checkpoint).MapSegmentIndex);
                 }
 
                 Vector2 loc = m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_parentGUI.SelectedSegment].Location;
@@ -1195,6 +1195,9 @@ namespace RacerLevelEditor
 
         private void DrawStaticBackground()
         {
+            m_parentGUI.SpriteBatch.Begin();
+            m_parentGUI.SpriteBatch.Draw(m_backTexture, m_backCurrentDestination, m_backCurrentSource, Color.White);
+            m_parentGUI.SpriteBatch.End();
         }
 
         public void Pickup(int templateIndex, MapSegment.Rotation rotation, SpriteEffects flip, bool trackFlipped)

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 namespace RacerLevelEditor
 {
@@ -719,7 +717,7 @@ namespace RacerLevelEditor
             }
         }
 
-        public void AddMessage(String message, String tag, int displayTime, Vector2 position, bool updateMessage)
+        public void AddMessage(String message, String tag, int displayTime, Vector2 position, bool updateMessage = false)
         {
             if (!updateMessage)
             {

@@ -72,7 +72,7 @@ namespace RacerLevelEditor
         {
             base.DeletePressed(sender, e);
             // If we have focus, and we're in Insert mode then we can delete things
-            if (this.HasFocus == true && this.m_editorInput.EditMode == Input.InputMode.Insert)
+            if (this.HasFocus == true && this.m_editorInput.EditMode == EditorInput.EditingMode.Regular)
             {
                 if (this.m_currentTrapdoorIndex > -1)
                 {

@@ -565,7 +565,7 @@ namespace RacerLevelEditor
         }
 
 
-        public short AddSpecialSegment(int layer, SpecialSegment newSegment, int templateIndex)
+        public short AddSpecialSegment(int layer, SpecialSegment newSegment, int templateIndex = -1)
         {
             
 

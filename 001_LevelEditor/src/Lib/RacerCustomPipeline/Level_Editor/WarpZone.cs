@@ -99,6 +99,23 @@ namespace RacerLevelEditor
             startPosition.Y += 10;
         }
 
+        public override void Draw(SpriteBatch sprite, Vector2 scroll, float scale, Texture2D nullTexture, Color color, float gridSize, RacerCustomPipelineRuntime.SpriteSheet spriteSheet)
+        {
+            Rectangle source = new Rectangle((int)(gridSize * scale), (int)(gridSize * scale), (int)gridSize, (int)gridSize);
+
+            if (LowerRightCorner.X != -1 && LowerRightCorner.Y != -1)
+            {
+                Rectangle zone = new Rectangle((int)(UpperLeftCorner.X * scale - scroll.X), (int)(UpperLeftCorner.Y * scale - scroll.Y),
+                    (int)(Rectangle.Width * scale), (int)(Rectangle.Height * scale));
+                sprite.Draw(nullTexture, zone, new Color(color.R, color.G, color.B, (byte)75));
+            }
+
+            if (WarpToLocation.X != -1 && WarpToLocation.Y != -1)
+            {
+                DrawLineBetweenZoneAndWarpTo(sprite, scroll, scale, nullTexture, color, gridSize, source);
+            }
+        }
+
         private void DrawLineBetweenZoneAndWarpTo(SpriteBatch sprite, Vector2 scroll, float scale, Texture2D nullTexture, Color color, float gridSize, Rectangle source)
         {
             int width = System.Math.Abs((int)((UpperLeftCorner.X - LowerRightCorner.X) * scale));

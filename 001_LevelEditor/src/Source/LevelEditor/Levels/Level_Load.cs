@@ -345,7 +345,7 @@ namespace RacerLevelEditor
                                 int width = map.MapSegments[layerIndex, mapSegmentIndex].Width / map.GridList[layerIndex].GridCellSize;
                                 int height = map.MapSegments[layerIndex, mapSegmentIndex].Height / map.GridList[layerIndex].GridCellSize;
                                 map.GridList[layerIndex].AddBlock((int)map.MapSegments[layerIndex, mapSegmentIndex].m_location.X / map.GridList[layerIndex].GridCellSize, (int)map.MapSegments[layerIndex, mapSegmentIndex].m_location.Y / map.GridList[layerIndex].GridCellSize, width, height, mapSegmentIndex);
-                                if (map.CurrentState == Map.States.LevelEditor)
+                                if (map.CurrentState == Map.State.LevelEditor)
                                 {
                                     map.PlaceSegment(layerIndex, mapSegmentIndex, false);
                                 }
@@ -749,7 +749,7 @@ namespace RacerLevelEditor
                                             map.GridList[cork.Layer].SetGridValue((int)gridLoc.X, (int)gridLoc.Y, -2);
                                         }
                                         map.SpecialSegments[layerIndex].Add(cork);
-                                        if (map.CurrentState == Map.States.LevelEditor)
+                                        if (map.CurrentState == Map.State.LevelEditor)
                                         {
                                             map.PlaceCorkscrewSegment(cork.SpecialSegmentIndex, cork.Layer);
                                         }

@@ -149,7 +149,7 @@ namespace RacerLevelEditor
 		{
 			base.DeletePressed(sender, e);
 
-			if (HasFocus && m_editorInput.EditMode == EditorInput.EditingMode.ADD)
+			if (HasFocus && m_editorInput.EditMode == EditorInput.EditingMode.Regular)
 			{
 				if (m_currentCorkScrewIndex > -1)
 				{

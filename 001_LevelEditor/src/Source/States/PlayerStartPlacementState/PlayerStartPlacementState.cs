@@ -68,7 +68,7 @@ namespace RacerLevelEditor
 				// set the player start's location and layer
 				if (m_currentSubState == PlayerStartPlacementSubState.SetLocation)
 				{
-					m_currentPlayerStart = new Map.PlayerStart();
+					m_currentPlayerStart = new Map.PlayerStart(null, null);
 					m_parentGUI.Map.PlayerStartInformation = m_currentPlayerStart;
 
 					// get the segment we are pointing at
