@@ -313,6 +313,7 @@ namespace RacerLevelEditor
 				FlipTrack(startFlip);
 			}
 			IsGlowActive = false;
+			IsRendered = true;
 		}
 
 		public void UpdateActiveTrackSegment()
