@@ -163,6 +163,7 @@ namespace RacerCharacterEditor
             m_animations = new Animation[MAX_ANIMATIONS];
             m_frames = new Frame[MAX_FRAMES];
             m_path = "CHAR";
+            m_spriteSheet = "";
             m_spriteSheets = new System.Collections.Generic.List<string>();
         }
 
