@@ -41,6 +41,12 @@ namespace RacerTests
                 Gui = (EditorGUI)Field(Game, "m_editorGUI");
                 MapEditor = (MapEditorState)Field(Gui, "m_mapEditorState");
                 m_heldKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+                //an empty level that Reset loads
+                Gui.Map.PlayerStartInformation = new Map.PlayerStart(Vector2.Zero, Vector2.Zero);
+                Gui.Map.Path = "empty";
+                Gui.Map.SaveLevel();
+                Gui.Map.Path = "maps";
             });
         }
 
@@ -78,6 +84,38 @@ namespace RacerTests
         {
             Frame(key);
             Frame();
+        }
+
+        /// <summary>A mouse button going down at x, y, as EditorMouse raises it to the states</summary>
+        public void Click(int x, int y, string buttonEvent = "LeftButtonDown")
+        {
+            Raise(buttonEvent, new Point(x, y), new Point(x, y));
+        }
+
+        /// <summary>A mouse event as EditorMouse raises it, the mouse having moved from one point to another</summary>
+        public void Raise(string buttonEvent, Point from, Point to)
+        {
+            ButtonState left = buttonEvent == "LeftButtonDown" ? ButtonState.Pressed : ButtonState.Released;
+            ButtonState middle = buttonEvent == "MiddleButtonDown" ? ButtonState.Pressed : ButtonState.Released;
+            ButtonState right = buttonEvent == "RightButtonDown" ? ButtonState.Pressed : ButtonState.Released;
+            Gui.EditorMouse.PreviousState = new MouseState(from.X, from.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            Gui.EditorMouse.CurrentState = new MouseState(to.X, to.Y, 0, left, middle, right, ButtonState.Released, ButtonState.Released);
+            ((EventHandler)typeof(EditorMouse).GetField(buttonEvent, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Gui.EditorMouse))(Gui.EditorMouse, EventArgs.Empty);
+        }
+
+        /// <summary>Back to an empty level on layer 0, unzoomed, with the map editor in focus</summary>
+        public void Reset()
+        {
+            Gui.Map.LoadLevel("empty");
+            Gui.Map.Path = "maps";
+            Gui.CurrentLayer = 0;
+            Gui.SelectedSegment = 0;
+            Gui.SelectedProp = -1;
+            Gui.Palette.CurrentPage = 0;
+            Gui.SetSelectedBackground();
+            Gui.Map.Scale = 1.0f;
+            typeof(GUIState).GetField("m_scroll", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MapEditor, Vector2.Zero);
+            Assert.True(MapEditor.HasFocus);
         }
 
         public int TemplateIndex(string name)

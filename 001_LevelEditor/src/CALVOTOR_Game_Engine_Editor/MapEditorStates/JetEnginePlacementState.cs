@@ -439,7 +439,8 @@ namespace RacerLevelEditor
         public void DrawJetEngineInfoText()
         {
             if (m_currentJetEngineIndex > -1 && m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer].Count > 0 &&
-                m_currentJetEngineIndex < m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer].Count)
+                m_currentJetEngineIndex < m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer].Count &&
+                m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] is JetEngine)
             {
                 m_jetEngineText = new Text(m_parentGUI.SpriteBatch, m_parentGUI.SpriteFont);
 

@@ -852,6 +852,13 @@ namespace RacerLevelEditor
                 return;
             }
 
+            //"(z)" is drawn over the end of the special segment text
+            if (m_parentGUI.OnZoomResetText())
+            {
+                UpdateZoom(1.0f);
+                return;
+            }
+
             if (m_parentGUI.OnSpecialSegmentText())
             {
                 m_parentGUI.SelectedSegment = m_parentGUI.SelectedSegment + 1;
@@ -860,12 +867,6 @@ namespace RacerLevelEditor
                     m_parentGUI.SelectedSegment = 0;
                 }
                 m_drawSpecialSegmentText = true;
-                return;
-            }
-
-            if (m_parentGUI.OnZoomResetText())
-            {
-                UpdateZoom(1.0f);
             }
         }
 

@@ -80,13 +80,13 @@ namespace RacerLevelEditor
 					{
 						SetPlayerStart(new Vector2(m_editorMouse.CurrentX / m_parentGUI.Map.Scale + (int)(m_parentState.Scroll.X / m_parentGUI.Map.Scale),
 										m_editorMouse.CurrentY / m_parentGUI.Map.Scale + (int)(m_parentState.Scroll.Y / m_parentGUI.Map.Scale)), m_parentGUI.CurrentLayer);
+
+						m_currentSubState = PlayerStartPlacementSubState.SetTrack;
 					}
 
 					m_parentGUI.RemoveMessage("LEFT CLICK to place");
 					m_parentGUI.AddMessage("LEFT CLICK segment", "playerStartMsg", -1, m_contextMessageStartLoc, false);
 					m_parentGUI.AddMessage("to attach to track.", "playerStartMsg", -1, new Vector2(m_contextMessageStartLoc.X, m_contextMessageStartLoc.Y + 20), false);
-
-					m_currentSubState = PlayerStartPlacementSubState.SetTrack;
 				}
 
 				// set the player start's track index
