@@ -92,14 +92,15 @@ namespace RacerTests
             Raise(buttonEvent, new Point(x, y), new Point(x, y));
         }
 
-        /// <summary>A mouse event as EditorMouse raises it, the mouse having moved from one point to another</summary>
-        public void Raise(string buttonEvent, Point from, Point to)
+        /// <summary>A mouse event as EditorMouse raises it, the mouse having moved from one point to another, the button going down or held</summary>
+        public void Raise(string buttonEvent, Point from, Point to, bool held = false)
         {
             ButtonState left = buttonEvent == "LeftButtonDown" ? ButtonState.Pressed : ButtonState.Released;
             ButtonState middle = buttonEvent == "MiddleButtonDown" ? ButtonState.Pressed : ButtonState.Released;
             ButtonState right = buttonEvent == "RightButtonDown" ? ButtonState.Pressed : ButtonState.Released;
-            Gui.EditorMouse.PreviousState = new MouseState(from.X, from.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
             Gui.EditorMouse.CurrentState = new MouseState(to.X, to.Y, 0, left, middle, right, ButtonState.Released, ButtonState.Released);
+            Gui.EditorMouse.PreviousState = held ? new MouseState(from.X, from.Y, 0, left, middle, right, ButtonState.Released, ButtonState.Released)
+                : new MouseState(from.X, from.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
             ((EventHandler)typeof(EditorMouse).GetField(buttonEvent, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Gui.EditorMouse))(Gui.EditorMouse, EventArgs.Empty);
         }
 

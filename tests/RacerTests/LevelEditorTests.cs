@@ -23,6 +23,7 @@ namespace RacerTests
         static readonly Point LayerText = new Point(1125, 515), TrackText = new Point(1190, 515);
         static readonly Point SpecialSegmentText = new Point(1125, 540), ZoomResetText = new Point(1232, 540);
         static readonly Point PathText = new Point(1125, 15), BackgroundText = new Point(1125, 35);
+        static readonly Point RotationValue = new Point(1189, 597), ForceValue = new Point(1172, 617);
         static readonly Point GridWidthUp = new Point(1238, 596), GridWidthDown = new Point(1252, 596);
 
         readonly EditorFixture m_editor;
@@ -100,6 +101,7 @@ namespace RacerTests
                 m_editor.Press(Keys.Space);
                 Assert.Equal(SpriteEffects.FlipVertically, Map.MapSegments[0, segment].CurrentFlip);
                 m_editor.Press(Keys.Tab);
+                Assert.Equal(SpriteEffects.FlipHorizontally, Map.MapSegments[0, segment].CurrentFlip);
                 m_editor.Press(Keys.LeftAlt);
                 Assert.Equal(MapSegment.Rotation.Rotate90, Map.MapSegments[0, segment].CurrentRotation);
                 Assert.True(Map.MapSegments[0, segment].TrackFlipped);
@@ -216,10 +218,10 @@ namespace RacerTests
                 m_editor.Click(TrackText.X, TrackText.Y);
                 Assert.Equal(1, m_editor.Gui.CurrentTrack);
 
-                int normalDirection = Map.TrackList[1].NormalDirection;
+                Map.TrackList[1].NormalDirection = 1;
                 m_editor.Press(Keys.Tab);
                 m_editor.Press(Keys.LeftShift);
-                Assert.NotEqual(normalDirection, Map.TrackList[1].NormalDirection);
+                Assert.Equal(-1, Map.TrackList[1].NormalDirection);
                 Assert.Equal(Track.TrackDirection.Left, Map.TrackList[1].CurrentTrackDirection);
                 m_editor.Gui.CurrentTrack = 0;
             });
@@ -278,6 +280,13 @@ namespace RacerTests
                 TemplateWithTrack("slope_1");
                 Drop("slope_1", new Vector2(64, 64));
 
+                // Delete before the player start is on a track clears it and gives the map editor back
+                m_editor.Press(Keys.P);
+                m_editor.Click(600, 600);
+                m_editor.Press(Keys.Delete);
+                Assert.True(m_editor.MapEditor.HasFocus);
+                Assert.Null(Map.PlayerStartInformation.m_location);
+
                 m_editor.Press(Keys.P);
                 m_editor.Click(-50, -50);
                 m_editor.Click(100, 90);
@@ -303,6 +312,21 @@ namespace RacerTests
                 JetEngine jetEngine = (JetEngine)Map.SpecialSegments[0].Single();
                 PlaceSpecialSegment(jetEngine, new Vector2(320, 320));
 
+                // the drawn values are clicked and typed
+                m_editor.Gui.Draw();
+                m_editor.Click(RotationValue.X, RotationValue.Y);
+                foreach (Keys key in new[] { Keys.Back, Keys.D4, Keys.D5, Keys.Enter })
+                {
+                    m_editor.Press(key);
+                }
+                m_editor.Click(ForceValue.X, ForceValue.Y);
+                foreach (Keys key in new[] { Keys.D7, Keys.D5, Keys.Enter })
+                {
+                    m_editor.Press(key);
+                }
+                Assert.Equal(0.785f, jetEngine.RotationValue, 3);
+                Assert.Equal(75f, jetEngine.Force);
+
                 m_editor.Frame(Keys.LeftControl);
                 m_editor.Frame(Keys.LeftControl);
                 m_editor.Press(Keys.Up);
@@ -311,7 +335,7 @@ namespace RacerTests
 
                 Assert.True(m_editor.MapEditor.HasFocus);
                 Assert.Equal(new Vector2(320, 320), jetEngine.Location);
-                Assert.Equal(0.02f, jetEngine.RotationValue, 4);
+                Assert.Equal(0.805f, jetEngine.RotationValue, 3);
                 Assert.Equal(1.25f, jetEngine.LengthFactor);
                 Assert.Equal(0.75f, jetEngine.WidthFactor);
                 Assert.Equal(-2, Map.Grid.GetGridValue(11, 10));
@@ -320,7 +344,7 @@ namespace RacerTests
         }
 
         [Fact]
-        public void CorkscrewIsTurnedAndDropped()
+        public void CorkscrewIsTurnedDroppedAndJoined()
         {
             m_editor.Do(() =>
             {
@@ -339,6 +363,21 @@ namespace RacerTests
                 Assert.Equal(1, corkscrew.ActiveTrackSegmentIndex);
                 Assert.Equal(-2, Map.Grid.GetGridValue(13, 15));
                 Assert.Equal(-1, Map.Grid.GetGridValue(14, 10));
+
+                // a track ending where a corkscrew is dropped, and a second corkscrew beside it, are joined to it at once
+                int corkscrewTemplate = TemplateWithTrack("corkscrew_1");
+                Map.Templates[corkscrewTemplate].AddPoint(0, new Vector2(192, 32), Map.GridSize, Template.SnapStyle.Grid, true, true);
+                TemplateWithTrack("slope_1");
+                Drop("slope_1", new Vector2(64, 64));
+                m_editor.Press(Keys.D1);
+                PlaceSpecialSegment(Map.SpecialSegments[0][1], new Vector2(192, 64));
+                m_editor.Press(Keys.D1);
+                PlaceSpecialSegment(Map.SpecialSegments[0][2], new Vector2(384, 64));
+
+                Corkscrew joined = (Corkscrew)Map.SpecialSegments[0][1];
+                Assert.Equal(1, Map.TrackList.Single().EndCorkScrewIndex);
+                Assert.Equal(0, joined.BeginTrackIndex);
+                Assert.Same(Map.SpecialSegments[0][2], joined.RightConnectedSegment);
             });
         }
 
@@ -348,12 +387,27 @@ namespace RacerTests
             m_editor.Do(() =>
             {
                 m_editor.Reset();
+                int straight = Drop("straight_1", new Vector2(64, 64));
+
+                // a trapdoor cancelled over the straight leaves its cells taken
                 m_editor.Press(Keys.D7);
+                Map.SpecialSegments[0].Single().Location = new Vector2(64, 64);
+                m_editor.Press(Keys.Delete);
+                Assert.Equal(straight, Map.Grid.GetGridValue(2, 2));
+
+                m_editor.Press(Keys.D7);
+                PlaceSpecialSegment(Map.SpecialSegments[0].Single(), new Vector2(64, 64));
+                Assert.False(m_editor.MapEditor.HasFocus);
                 PlaceSpecialSegment(Map.SpecialSegments[0].Single(), new Vector2(320, 320));
 
                 Assert.True(m_editor.MapEditor.HasFocus);
                 Assert.IsType<Trapdoor>(Map.SpecialSegments[0].Single());
                 Assert.Equal(-2, Map.Grid.GetGridValue(11, 10));
+
+                // deleting the placed trapdoor frees its own cells
+                m_editor.Press(Keys.Delete);
+                Assert.Equal(-1, Map.Grid.GetGridValue(11, 10));
+                Assert.Equal(straight, Map.Grid.GetGridValue(2, 2));
             });
         }
 
@@ -364,8 +418,15 @@ namespace RacerTests
             {
                 m_editor.Reset();
                 m_editor.Click(RightIcon.X, RightIcon.Y);
+                object propState = EditorFixture.Field(m_editor.MapEditor, "m_propPlacementState");
+                bool turning = (bool)EditorFixture.Field(propState, "m_performRotation");
                 m_editor.Press(Keys.D3);
                 Prop prop = Map.PropSegments[0].Single();
+
+                // a middle click, held for two updates, toggles turning the prop once
+                m_editor.Raise("MiddleButtonDown", new Point(300, 300), new Point(300, 300));
+                m_editor.Raise("MiddleButtonDown", new Point(300, 300), new Point(300, 300), true);
+                Assert.NotEqual(turning, (bool)EditorFixture.Field(propState, "m_performRotation"));
                 PlaceSpecialSegment(prop, new Vector2(320, 320));
                 m_editor.Click(600, 600);
 
@@ -511,23 +572,32 @@ namespace RacerTests
             m_editor.Do(() =>
             {
                 m_editor.Reset();
+                int template = TemplateWithTrack("slope_1");
+                m_editor.Click(LayerText.X, LayerText.Y);
                 int segment = Drop("straight_1", new Vector2(100, 70));
                 Map.PlayerStartInformation = new Map.PlayerStart(new Vector2(120, 80), new Vector2(0, -1));
                 m_editor.Click(SaveIcon.X, SaveIcon.Y);
+                byte[] saved = File.ReadAllBytes("data/maps.mtg");
 
-                Map.RemoveSegment(0, segment);
+                Map.RemoveSegment(1, segment);
+                Map.Templates[template].AddPoint(0, new Vector2(64, 16), Map.GridSize, Template.SnapStyle.Grid, true, true);
                 Map.PlayerStartInformation = new Map.PlayerStart(null, null);
                 m_editor.Click(LoadIcon.X, LoadIcon.Y);
 
-                Assert.Equal("straight_1", Map.MapSegments[0, segment].Template.Name);
-                Assert.Equal(new Vector2(96, 64), Map.MapSegments[0, segment].m_location);
+                // the grid is that of the layer shown, and the templates hold the file's track points and snap styles
+                Assert.Equal("straight_1", Map.MapSegments[1, segment].Template.Name);
+                Assert.Equal(new Vector2(96, 64), Map.MapSegments[1, segment].m_location);
+                Assert.Same(Map.GridList[1], Map.Grid);
                 Assert.Equal(segment, Map.Grid.GetGridValue(6, 3));
                 Assert.Equal(new Vector2(120, 80), Map.PlayerStartInformation.m_location);
+                Assert.Equal(2, Map.Templates[template].TrackSegments[0].Points.Count);
+                m_editor.Click(SaveIcon.X, SaveIcon.Y);
+                Assert.Equal(saved, File.ReadAllBytes("data/maps.mtg"));
 
                 Map.Path = "nofile";
                 m_editor.Click(LoadIcon.X, LoadIcon.Y);
                 Assert.Equal("nofile does not exist!", ErrorMessages.Single().m_currentMessage);
-                Assert.NotNull(Map.MapSegments[0, segment]);
+                Assert.NotNull(Map.MapSegments[1, segment]);
             });
         }
 

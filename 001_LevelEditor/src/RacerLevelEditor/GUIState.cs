@@ -129,11 +129,18 @@ namespace RacerLevelEditor
             m_parentGUI.Map.Grid.AddBlock(x, y, widthOfSegment, heightOfSegment, -2);
         }
 
+        /// <summary>
+        /// Removes a special segment and frees only the grid cells it holds (none if it was never dropped),
+        /// not the block at x, y where it may float over other pieces
+        /// </summary>
         protected void RemoveSpecialSegment(int x, int y, int segmentIndex)
         {
             SpecialSegment segment = m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][segmentIndex];
 
-            m_parentGUI.Map.Grid.FreeBlock(x, y, segment.Width / m_parentGUI.Map.GridSize, segment.Height / m_parentGUI.Map.GridSize);
+            foreach (Vector2 gridLocation in segment.GridLocations)
+            {
+                m_parentGUI.Map.Grid.FreeBlock((int)gridLocation.X, (int)gridLocation.Y, 1, 1);
+            }
 
             m_parentGUI.Map.RemoveSpecialSegment(m_parentGUI.CurrentLayer, segmentIndex);
         }
@@ -165,11 +172,11 @@ namespace RacerLevelEditor
         }
 
         /// <summary>
-        /// Checks if the mouse is over the given text drawn at the given position
+        /// Checks if the mouse is over the given text drawn at the given position and text size
         /// </summary>
-        protected bool OnChangeableText(string text, Vector2 position)
+        protected bool OnChangeableText(string text, Vector2 position, float textSize)
         {
-            Vector2 size = m_parentGUI.SpriteFont.MeasureString(text) * m_parentGUI.TextSize;
+            Vector2 size = m_parentGUI.SpriteFont.MeasureString(text) * textSize;
 
             return m_editorMouse.CurrentX > position.X && m_editorMouse.CurrentY > position.Y &&
                 m_editorMouse.CurrentX < position.X + size.X && m_editorMouse.CurrentY < position.Y + size.Y;

@@ -25,6 +25,9 @@ namespace RacerLevelEditor
             //the asset names in the code start below the built content folder ("Content/LeftArrow", "SharedContent/TrackList")
             Content.RootDirectory = "Content";
             IsMouseVisible = true;
+
+            //one update a draw: the context window's buttons read the click while drawing, from a flag that lasts one update
+            IsFixedTimeStep = false;
         }
 
         protected override void LoadContent()

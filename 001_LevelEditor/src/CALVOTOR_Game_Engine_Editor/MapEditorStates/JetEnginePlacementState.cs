@@ -125,15 +125,15 @@ namespace RacerLevelEditor
                         // only if we have a valid index
                         if(m_currentJetEngineIndex > -1)
                         {
-                            float segmentRotation = (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).RotationValue;
+                            float segmentRotation = MathHelper.ToDegrees((m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).RotationValue);
                             float segmentForce = (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).Force;
 
-                            if (OnChangeableText(segmentRotation.ToString(), new Vector2(m_rotationTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineRotationText).X, m_rotationTextStartLoc.Y)))
+                            if (OnChangeableText(segmentRotation.ToString(), new Vector2(m_rotationTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineRotationText).X * m_jetEngineText.Size, m_rotationTextStartLoc.Y), m_jetEngineText.Size))
                             {
                                 m_previousSubState = m_currentSubState;
                                 m_currentSubState = JetEngineSubStates.EditRotation;
                             }
-                            else if (OnChangeableText(segmentForce.ToString(), new Vector2(m_forceTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineForceText).X, m_forceTextStartLoc.Y)))
+                            else if (OnChangeableText(segmentForce.ToString(), new Vector2(m_forceTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineForceText).X * m_jetEngineText.Size, m_forceTextStartLoc.Y), m_jetEngineText.Size))
                             {
                                 m_previousSubState = m_currentSubState;
                                 m_currentSubState = JetEngineSubStates.EditForce;

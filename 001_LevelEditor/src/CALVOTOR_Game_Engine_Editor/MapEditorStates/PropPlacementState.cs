@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 
 namespace RacerLevelEditor
 {
@@ -55,7 +56,11 @@ namespace RacerLevelEditor
 
         protected override void MiddleMousePressed(object sender, EventArgs e)
         {
-            m_performRotation = !m_performRotation;
+            // the event comes on every update while the button is held: toggle once a click
+            if (HasFocus && m_editorMouse.PreviousState.MiddleButton != ButtonState.Pressed)
+            {
+                m_performRotation = !m_performRotation;
+            }
             base.MiddleMousePressed(sender, e);
         }
 

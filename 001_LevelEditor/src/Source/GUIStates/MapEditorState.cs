@@ -75,7 +75,6 @@ namespace RacerLevelEditor
             parentGui.EditorInput.DownArrowDown += new EventHandler(DownArrowPressed);
             parentGui.EditorInput.HotKeyPressed += new EventHandler<HotkeyEventArgs>(HotKeyDown);
             parentGui.EditorInput.SpaceDown += new EventHandler(SpacePressed);
-            parentGui.EditorInput.TabDown += new EventHandler(TabPressed);
             parentGui.EditorInput.LeftAltDown += new EventHandler(LeftAltPressed);
             parentGui.EditorInput.CapsLockUp += new EventHandler(CapsLockUp);
             parentGui.EditorInput.CapsLockDown += new EventHandler(CapsLockPressed);
@@ -788,6 +787,7 @@ namespace RacerLevelEditor
                         if (File.Exists("data/" + Map.Path + ".mtg"))
                         {
                             Map.LoadLevel(Map.Path);
+                            Map.SetCurrentLayer(m_parentGUI.CurrentLayer);
                             LoadBackground();
                             m_parentGUI.SetSelectedBackground();
                             m_scroll = Vector2.Zero;

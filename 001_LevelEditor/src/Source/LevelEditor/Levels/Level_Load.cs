@@ -228,13 +228,15 @@ namespace RacerLevelEditor
                             int trackCount = m_fileReaderHandle.ReadInt32();
                             int leftFlag = m_fileReaderHandle.ReadInt32();
                             int rightFlag = m_fileReaderHandle.ReadInt32();
-                            map.Templates[templateIndex].TrackSegments[i].LeftMostSnapStyle = (Template.SnapStyle)leftFlag;
-                            map.Templates[templateIndex].TrackSegments[i].RightMostSnapStyle = (Template.SnapStyle)rightFlag;
+                            map.Templates[templateIndex].TrackSegments[i].Points.Clear();
                             for (int point = 0; point < trackCount; ++point)
                             {
                                 Vector2 temp = new Vector2(m_fileReaderHandle.ReadSingle(), m_fileReaderHandle.ReadSingle());
                                 map.Templates[templateIndex].AddPoint(i, temp, map.GridSize, Template.SnapStyle.None, true, true);
                             }
+                            // after the points, as adding a point sets the snap styles
+                            map.Templates[templateIndex].TrackSegments[i].LeftMostSnapStyle = (Template.SnapStyle)leftFlag;
+                            map.Templates[templateIndex].TrackSegments[i].RightMostSnapStyle = (Template.SnapStyle)rightFlag;
 
                         }
                         int flag = m_fileReaderHandle.ReadInt32();

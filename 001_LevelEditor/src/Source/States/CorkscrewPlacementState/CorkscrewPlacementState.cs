@@ -128,6 +128,9 @@ namespace RacerLevelEditor
 
 							m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentCorkScrewIndex].IsDragged = false;
 
+							// join it to the tracks and corkscrews that meet it, as the level loader does
+							m_parentGUI.Map.PlaceCorkscrewSegment(m_currentCorkScrewIndex, m_parentGUI.CurrentLayer);
+
 							m_currentCorkScrewIndex = -1;
 							m_previousSubState = m_currentSubState;
 							m_currentSubState = CorkscrewSubStates.GetCorkscrewOnCursor;

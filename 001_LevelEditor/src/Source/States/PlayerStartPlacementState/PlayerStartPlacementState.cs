@@ -181,6 +181,12 @@ namespace RacerLevelEditor
 				else
 				{
 					m_parentGUI.Map.PlayerStartInformation = new Map.PlayerStart();
+					m_currentSubState = PlayerStartPlacementSubState.SetLocation;
+					HasFocus = false;
+
+					m_parentGUI.RemoveAllMessages();
+
+					GUIStateEventManager.FireStateChangedEvent(this, typeof(MapEditorState).ToString());
 				}
 			}
 		}
