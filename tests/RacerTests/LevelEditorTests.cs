@@ -315,7 +315,7 @@ namespace RacerTests
                 // the drawn values are clicked and typed
                 m_editor.Gui.Draw();
                 m_editor.Click(RotationValue.X, RotationValue.Y);
-                foreach (Keys key in new[] { Keys.Back, Keys.D4, Keys.D5, Keys.Enter })
+                foreach (Keys key in new[] { Keys.Back, Keys.D3, Keys.D1, Keys.D5, Keys.Enter })
                 {
                     m_editor.Press(key);
                 }
@@ -324,7 +324,7 @@ namespace RacerTests
                 {
                     m_editor.Press(key);
                 }
-                Assert.Equal(0.785f, jetEngine.RotationValue, 3);
+                Assert.Equal(5.498f, jetEngine.RotationValue, 3);
                 Assert.Equal(75f, jetEngine.Force);
 
                 m_editor.Frame(Keys.LeftControl);
@@ -335,7 +335,7 @@ namespace RacerTests
 
                 Assert.True(m_editor.MapEditor.HasFocus);
                 Assert.Equal(new Vector2(320, 320), jetEngine.Location);
-                Assert.Equal(0.805f, jetEngine.RotationValue, 3);
+                Assert.Equal(5.518f, jetEngine.RotationValue, 3);
                 Assert.Equal(1.25f, jetEngine.LengthFactor);
                 Assert.Equal(0.75f, jetEngine.WidthFactor);
                 Assert.Equal(-2, Map.Grid.GetGridValue(11, 10));

@@ -128,7 +128,7 @@ namespace RacerLevelEditor
                             float segmentRotation = MathHelper.ToDegrees((m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).RotationValue);
                             float segmentForce = (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).Force;
 
-                            if (OnChangeableText(segmentRotation.ToString(), new Vector2(m_rotationTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineRotationText).X * m_jetEngineText.Size, m_rotationTextStartLoc.Y), m_jetEngineText.Size))
+                            if (OnChangeableText(segmentRotation.ToString("G7"), new Vector2(m_rotationTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineRotationText).X * m_jetEngineText.Size, m_rotationTextStartLoc.Y), m_jetEngineText.Size))
                             {
                                 m_previousSubState = m_currentSubState;
                                 m_currentSubState = JetEngineSubStates.EditRotation;
@@ -385,7 +385,7 @@ namespace RacerLevelEditor
                         }
                         if (!same)
                         {
-                            string jetEngingeRotationString = TextEntry(currKeys[n], jetEngineRotation.ToString());
+                            string jetEngingeRotationString = TextEntry(currKeys[n], jetEngineRotation.ToString("G7"));
 
                             if (jetEngingeRotationString == "")
                             {
@@ -453,12 +453,12 @@ namespace RacerLevelEditor
                 if (m_currentSubState == JetEngineSubStates.EditRotation)
                 {
                     m_jetEngineText.DrawText(m_rotationTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineRotationText).X * m_jetEngineText.Size, m_rotationTextStartLoc.Y, 
-                        jetEngineRotation.ToString() + "*");
+                        jetEngineRotation.ToString("G7") + "*");
                 }
                 else
                 {
                     m_jetEngineText.DrawClickText(m_rotationTextStartLoc.X + m_parentGUI.SpriteFont.MeasureString(m_jetEngineRotationText).X * m_jetEngineText.Size, m_rotationTextStartLoc.Y,
-                        jetEngineRotation.ToString(), m_editorMouse.CurrentX, m_editorMouse.CurrentY);
+                        jetEngineRotation.ToString("G7"), m_editorMouse.CurrentX, m_editorMouse.CurrentY);
                 }
 
                 float jetEngineForce = (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).Force;
