@@ -224,6 +224,21 @@ namespace RacerTests
                 Assert.Equal(-1, Map.TrackList[1].NormalDirection);
                 Assert.Equal(Track.TrackDirection.Left, Map.TrackList[1].CurrentTrackDirection);
                 m_editor.Gui.CurrentTrack = 0;
+
+                // two segments whose ends meet on both sides make a ring track that repeats no point
+                int over = m_editor.TemplateIndex("fastright_1"), under = m_editor.TemplateIndex("reverse_1");
+                foreach (int y in new[] { 0, 64 })
+                {
+                    int template = y == 0 ? under : over;
+                    Map.Templates[template].TrackSegments[0].Points.Clear();
+                    Map.Templates[template].AddPoint(0, new Vector2(0, y), Map.GridSize, Template.SnapStyle.Grid, true, true);
+                    Map.Templates[template].AddPoint(0, new Vector2(64, 32), Map.GridSize, Template.SnapStyle.None, true, true);
+                    Map.Templates[template].AddPoint(0, new Vector2(128, y), Map.GridSize, Template.SnapStyle.Grid, true, true);
+                }
+                Drop("fastright_1", new Vector2(640, 64));
+                Drop("reverse_1", new Vector2(640, 128));
+                Track ring = Map.TrackList.Single(track => track.Points.Min(point => point.X) == 640);
+                Assert.Equal(5, ring.Points.Distinct().Count());
             });
         }
 
@@ -242,6 +257,18 @@ namespace RacerTests
                 m_editor.Click(SpecialSegmentText.X, SpecialSegmentText.Y);
                 Assert.Equal(1, m_editor.Gui.SelectedSegment);
                 m_editor.Gui.Draw();
+
+                // the goal, picked in the list, is merged with the next checkpoint, which is on another layer
+                m_editor.Click(LayerText.X, LayerText.Y);
+                Drop("checkpoint_1", new Vector2(64, 64));
+                Checkpoint next = Map.SpecialSegments[1].OfType<Checkpoint>().Single();
+                m_editor.Gui.CurrentLayer = 0;
+                m_editor.Raise("LeftButtonDown", new Point(1125, 612), new Point(1125, 612), true);
+                m_editor.Gui.Draw();
+                m_editor.Click(1225, 612);
+                m_editor.Gui.Draw();
+                Assert.Equal(new[] { 0, 1 }, checkpoints.Select(checkpoint => checkpoint.CheckPointNumber));
+                Assert.Equal(1, next.CheckPointNumber);
             });
         }
 
@@ -417,9 +444,17 @@ namespace RacerTests
             m_editor.Do(() =>
             {
                 m_editor.Reset();
+                int straight = Drop("straight_1", new Vector2(64, 64));
                 m_editor.Click(RightIcon.X, RightIcon.Y);
                 object propState = EditorFixture.Field(m_editor.MapEditor, "m_propPlacementState");
                 bool turning = (bool)EditorFixture.Field(propState, "m_performRotation");
+
+                // a prop cancelled over the straight leaves its cells taken
+                m_editor.Press(Keys.D3);
+                Map.PropSegments[0].Single().Location = new Vector2(64, 64);
+                m_editor.Press(Keys.Delete);
+                Assert.Equal(straight, Map.Grid.GetGridValue(2, 2));
+
                 m_editor.Press(Keys.D3);
                 Prop prop = Map.PropSegments[0].Single();
 
@@ -598,6 +633,68 @@ namespace RacerTests
                 m_editor.Click(LoadIcon.X, LoadIcon.Y);
                 Assert.Equal("nofile does not exist!", ErrorMessages.Single().m_currentMessage);
                 Assert.NotNull(Map.MapSegments[1, segment]);
+            });
+        }
+
+        [Fact]
+        public void OlderAndChangedLevelFilesAreReadInTheirOwnLayout()
+        {
+            m_editor.Do(() =>
+            {
+                m_editor.Reset();
+
+                // a level of the previous file version: no laps, props or start facing, templates by index
+                using (BinaryWriter writer = new BinaryWriter(File.Create("data/old.mtg")))
+                {
+                    writer.Write("101");
+                    writer.Write(3);
+                    writer.Write("Sky");
+                    foreach (int value in new[] { 1, 3, 32, 40, 30, 0, m_editor.TemplateIndex("straight_1"), 0, 0 })
+                    {
+                        writer.Write(value);
+                    }
+                    writer.Write(false);
+                    writer.Write(-1);
+                    writer.Write(64f);
+                    writer.Write(64f);
+                    foreach (int value in new[] { 0, 0, -1, -1, 0, 0, 0, 0, 0 })
+                    {
+                        writer.Write(value);
+                    }
+                    foreach (float value in new[] { 96f, 80f, 0f, -1f })
+                    {
+                        writer.Write(value);
+                    }
+                    foreach (int value in new[] { 0, 0, 0 })
+                    {
+                        writer.Write(value);
+                    }
+                }
+                Map.LoadLevel("old");
+
+                Assert.Equal(3, Map.StuntTime);
+                Assert.Equal("Sky", Map.BackgroundName);
+                Assert.Equal(40, Map.GridWidth);
+                Assert.Equal(new Vector2(64, 64), Map.MapSegments[0, 0].m_location);
+                Assert.Equal(0, Map.Grid.GetGridValue(3, 2));
+                Assert.Equal(new Vector2(96, 80), Map.PlayerStartInformation.m_location);
+                m_editor.Gui.Draw();
+
+                // a prop whose template is gone is skipped, and what follows it still loads
+                m_editor.Reset();
+                Map.Path = "changed";
+                Map.AddPropSegment(0, new Vector2(320, 320), 0, 1, new Vector2(-1, -1), (short)m_editor.TemplateIndex("prop_1"));
+                Map.PlayerStartInformation = new Map.PlayerStart(new Vector2(120, 80), new Vector2(0, -1));
+                Map.SaveLevel();
+                byte[] file = File.ReadAllBytes("data/changed.mtg");
+                byte[] name = System.Text.Encoding.ASCII.GetBytes("prop_1");
+                int at = Enumerable.Range(0, file.Length - name.Length).Single(i => file.Skip(i).Take(name.Length).SequenceEqual(name));
+                System.Text.Encoding.ASCII.GetBytes("gone_1").CopyTo(file, at);
+                File.WriteAllBytes("data/changed.mtg", file);
+                Map.LoadLevel("changed");
+
+                Assert.Empty(Map.PropSegments[0]);
+                Assert.Equal(new Vector2(120, 80), Map.PlayerStartInformation.m_location);
             });
         }
 

@@ -734,8 +734,8 @@ namespace RacerLevelEditor
 				return false;
 			}
 
-			float xPosition = (float)(segment.m_location.X + (float)segment.Template.Width);
-			float yPosition = (float)(segment.m_location.Y + (float)segment.Template.Height);
+			float xPosition = (float)(segment.m_location.X + (float)segment.Width);
+			float yPosition = (float)(segment.m_location.Y + (float)segment.Height);
 
 			if (point.X >= segment.m_location.X && point.X < xPosition && point.Y >= segment.m_location.Y && point.Y < yPosition)
 			{

@@ -146,12 +146,13 @@ namespace RacerLevelEditor
             }
         }
 
+        // frees only the grid cells the prop holds (none while a new prop is still dragged), not the block at x, y
         protected void RemovePropSegment(int x, int y, int segmentIndex)
         {
-            int widthOfSegment = m_parentGUI.Map.PropSegments[m_parentGUI.CurrentLayer][segmentIndex].Width / m_parentGUI.Map.GridSize;
-            int heightOfSegment = m_parentGUI.Map.PropSegments[m_parentGUI.CurrentLayer][segmentIndex].Height / m_parentGUI.Map.GridSize;
-
-            m_parentGUI.Map.Grid.FreeBlock(x, y, widthOfSegment, heightOfSegment);
+            foreach (Vector2 gridLocation in m_parentGUI.Map.PropSegments[m_parentGUI.CurrentLayer][segmentIndex].GridLocations)
+            {
+                m_parentGUI.Map.Grid.FreeBlock((int)gridLocation.X, (int)gridLocation.Y, 1, 1);
+            }
 
             m_parentGUI.Map.RemovePropSegment(m_parentGUI.CurrentLayer, segmentIndex);
         }

@@ -1111,7 +1111,7 @@ namespace RacerLevelEditor
                     {
                         if (i < checkpoints.Count - 1)
                         {
-                            MergeCheckpoints(checkpoints[i].SpecialSegmentIndex, checkpoints[i + 1].SpecialSegmentIndex);
+                            MergeCheckpoints(checkpoints[i].SpecialSegmentIndex, checkpoints[i].Layer, checkpoints[i + 1].SpecialSegmentIndex, checkpoints[i + 1].Layer);
                         }
                     }
                 }
@@ -1129,18 +1129,21 @@ namespace RacerLevelEditor
             }
         }
 
-        private void MergeCheckpoints(int firstCheckpointIndex, int mergeCheckpointIndex)
+        private void MergeCheckpoints(int firstCheckpointIndex, int firstLayer, int mergeCheckpointIndex, int mergeLayer)
         {
-            (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][mergeCheckpointIndex] as Checkpoint).CheckPointNumber =
-                (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][firstCheckpointIndex] as Checkpoint).CheckPointNumber;
+            (m_parentGUI.Map.SpecialSegments[mergeLayer][mergeCheckpointIndex] as Checkpoint).CheckPointNumber =
+                (m_parentGUI.Map.SpecialSegments[firstLayer][firstCheckpointIndex] as Checkpoint).CheckPointNumber;
 
-            for (int i = 0; i < m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer].Count; ++i)
+            for (int layerIndex = 0; layerIndex < m_parentGUI.Map.SpecialSegments.Count; ++layerIndex)
             {
-                if (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][i].GetType().ToString() == typeof(Checkpoint).ToString() && 
-                    (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][i] as Checkpoint).CheckPointNumber > 
-                    (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][mergeCheckpointIndex] as Checkpoint).CheckPointNumber)
+                for (int i = 0; i < m_parentGUI.Map.SpecialSegments[layerIndex].Count; ++i)
                 {
-                    (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][i] as Checkpoint).CheckPointNumber--;
+                    if (m_parentGUI.Map.SpecialSegments[layerIndex][i].GetType().ToString() == typeof(Checkpoint).ToString() && 
+                        (m_parentGUI.Map.SpecialSegments[layerIndex][i] as Checkpoint).CheckPointNumber > 
+                        (m_parentGUI.Map.SpecialSegments[mergeLayer][mergeCheckpointIndex] as Checkpoint).CheckPointNumber)
+                    {
+                        (m_parentGUI.Map.SpecialSegments[layerIndex][i] as Checkpoint).CheckPointNumber--;
+                    }
                 }
             }
         }

@@ -1414,9 +1414,9 @@ namespace RacerLevelEditor
                 }
             }
 
-            while (FindDuplicatePoints(currentTrack))
+            while (FindDuplicatePoints(combinedTrack))
             {
-                FixDuplicatePoints(currentTrack);
+                FixDuplicatePoints(combinedTrack);
             }
             if (currentTrack.IsLoop)
                 combinedTrack.IsLoop = currentTrack.IsLoop;

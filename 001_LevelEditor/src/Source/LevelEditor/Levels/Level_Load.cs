@@ -79,7 +79,6 @@ namespace RacerLevelEditor
                 upToDate = true;
             }
 
-            upToDate = true;
             //load the data in the file
             LoadInitialInformation(ref map, upToDate);
 
@@ -152,6 +151,7 @@ namespace RacerLevelEditor
                 {
                     map.GridList.Add(new Grid(gridWidth, gridHeight, gridSize));
                     map.SpecialSegments.Add(new List<SpecialSegment>());
+                    map.PropSegments.Add(new List<Prop>());
                 }
                 map.Grid = map.GridList[0];
             }
@@ -295,7 +295,7 @@ namespace RacerLevelEditor
 
         private int FindTemplateIndexFromName(ref Map map, String name)
         {
-            for (int i = 0; i < map.Templates.Length - 1; ++i)
+            for (int i = 0; i < map.Templates.Length; ++i)
             {
                 if (map.Templates[i] != null && map.Templates[i].Name == name)
                 {
@@ -569,6 +569,25 @@ namespace RacerLevelEditor
                             templateIndex = FindTemplateIndexFromName(ref map, templateName);
                         }
                         int layer = m_fileReaderHandle.ReadInt32();
+                        if (templateIndex == -1) // this prop's template was removed - load it and skip it.
+                        {
+                            Int16 specialSegmentIndex = m_fileReaderHandle.ReadInt16();
+                            float locX = m_fileReaderHandle.ReadSingle();
+                            float locY = m_fileReaderHandle.ReadSingle();
+                            float rotationValue = m_fileReaderHandle.ReadSingle();
+                            int number = m_fileReaderHandle.ReadInt32();
+                            for (int locIndex = 0; locIndex < number; ++locIndex)
+                            {
+                                float x = m_fileReaderHandle.ReadSingle();
+                                float y = m_fileReaderHandle.ReadSingle();
+                            }
+                            float endX = m_fileReaderHandle.ReadSingle();
+                            float endY = m_fileReaderHandle.ReadSingle();
+                            float speedFactor = m_fileReaderHandle.ReadSingle();
+                            float velocityX = m_fileReaderHandle.ReadSingle();
+                            float velocityY = m_fileReaderHandle.ReadSingle();
+                            continue;
+                        }
                         Prop tempProp = new Prop(map.Templates[templateIndex], 0.0f, 0.0f, Vector2.Zero);
                         tempProp.Layer = layer;
 
