@@ -166,8 +166,8 @@ namespace RacerLevelEditor
             for (int i = 0; i < 20; i++)
             {
                 newPoint = BottomPoint - scroll;
-                Vector2 direction = (newPoint - startNewPoint) * (float)(((float)i) / 20) + startNewPoint;
-                Color bubbleColor = new Color((byte)255, (byte)255, (byte)255, (byte)90);
+                Vector2 direction = (newPoint - startNewPoint) * ((float)i / 20) + startNewPoint;
+                Color bubbleColor = new Color(255, 255, 255, 90);
                 sprite.Draw(nullTexture, direction, rect, trackColor, 0.0f, Vector2.Zero, .08f, SpriteEffects.None, 0);
             }
             startNewPoint = BottomPoint - scroll;

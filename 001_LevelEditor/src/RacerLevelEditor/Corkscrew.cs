@@ -41,8 +41,8 @@ namespace RacerLevelEditor
 
                 if (m_template != null)
                 {
-                    m_poly = new Polygon(m_location, new Vector2(m_location.X + (float)m_template.Width,
-                        m_location.Y + (float)m_template.Height));
+                    m_poly = new Polygon(m_location, new Vector2(m_location.X + m_template.Width,
+                        m_location.Y + m_template.Height));
                 }
             }
         }
@@ -124,7 +124,7 @@ namespace RacerLevelEditor
             m_endPoint = Vector2.Zero;
 
             m_segmentType = Template.SpecialSegmentType.Corkscrew;
-            m_poly = new Polygon(m_location, new Vector2(m_location.X + (float)Width, m_location.Y + (float)Height));
+            m_poly = new Polygon(m_location, new Vector2(m_location.X + Width, m_location.Y + Height));
         }
         #endregion
 

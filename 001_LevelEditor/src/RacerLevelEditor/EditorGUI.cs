@@ -394,7 +394,7 @@ namespace RacerLevelEditor
             // Draw the background
             m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-            m_spriteBatch.Draw(m_nullTexture, new Rectangle(m_iconPaletteLocation.X, m_iconPaletteLocation.Y, ICON_PALETTE_WIDTH, ICON_PALETTE_HEIGHT), new Color((byte)0, (byte)0, (byte)0, (byte)75));
+            m_spriteBatch.Draw(m_nullTexture, new Rectangle(m_iconPaletteLocation.X, m_iconPaletteLocation.Y, ICON_PALETTE_WIDTH, ICON_PALETTE_HEIGHT), new Color(0, 0, 0, 75));
             m_spriteBatch.End();
 
             // Calculate starting point
@@ -416,7 +416,7 @@ namespace RacerLevelEditor
             // Draw the background
             m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-            m_spriteBatch.Draw(m_nullTexture, new Rectangle(m_contextWindowLocation.X, m_contextWindowLocation.Y, CONTEXT_WINDOW_WIDTH, CONTEXT_WINDOW_HEIGHT), new Color((byte)0, (byte)0, (byte)0, (byte)75));
+            m_spriteBatch.Draw(m_nullTexture, new Rectangle(m_contextWindowLocation.X, m_contextWindowLocation.Y, CONTEXT_WINDOW_WIDTH, CONTEXT_WINDOW_HEIGHT), new Color(0, 0, 0, 75));
             m_spriteBatch.End();
         }
 
@@ -428,7 +428,7 @@ namespace RacerLevelEditor
                     // Draw the background
                     m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-                    m_spriteBatch.Draw(m_nullTexture, new Rectangle(m_errorWindowLocation.X, m_errorWindowLocation.Y, ERROR_WINDOW_WIDTH, ERROR_WINDOW_HEIGHT), new Color((byte)0, (byte)0, (byte)0, (byte)75));
+                    m_spriteBatch.Draw(m_nullTexture, new Rectangle(m_errorWindowLocation.X, m_errorWindowLocation.Y, ERROR_WINDOW_WIDTH, ERROR_WINDOW_HEIGHT), new Color(0, 0, 0, 75));
                     m_spriteBatch.End();
                 }
         }

@@ -159,18 +159,18 @@ namespace RacerLevelEditor
                     {
                         if (x < Width)
                         {
-                            sprite.Draw(nullTexture, new Rectangle(cellRectangle.X, cellRectangle.Y, (int)cellSize, 1), new Color((byte)255, (byte)0, (byte)0, (byte)100));
+                            sprite.Draw(nullTexture, new Rectangle(cellRectangle.X, cellRectangle.Y, (int)cellSize, 1), new Color(255, 0, 0, 100));
                         }
                         if (y < Height)
                         {
-                            sprite.Draw(nullTexture, new Rectangle(cellRectangle.X, cellRectangle.Y, 1, (int)cellSize), new Color((byte)255, (byte)0, (byte)0, (byte)100));
+                            sprite.Draw(nullTexture, new Rectangle(cellRectangle.X, cellRectangle.Y, 1, (int)cellSize), new Color(255, 0, 0, 100));
                         }
                     }
                 }
             }
-            Rectangle mapRectangle = new Rectangle((int)-scroll.X, (int)-scroll.Y, (int)((int)cellSize * Width), (int)((int)cellSize * Height));
+            Rectangle mapRectangle = new Rectangle((int)-scroll.X, (int)-scroll.Y, (int)cellSize * Width, (int)cellSize * Height);
             Rectangle intersection = Rectangle.Intersect(mapRectangle, gridRectangle);
-            sprite.Draw(nullTexture, intersection, new Color((byte)255, (byte)0, (byte)0, (byte)100));
+            sprite.Draw(nullTexture, intersection, new Color(255, 0, 0, 100));
             sprite.End();
         }
     }

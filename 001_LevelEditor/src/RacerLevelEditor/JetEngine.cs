@@ -132,7 +132,7 @@ namespace RacerLevelEditor
 
                 for (int j = 0; j < 20; j++)
                 {
-                    Vector2 pointBetweenPoints = (nextPoint - currentPoint) * (float)(j / (20f)) + currentPoint;
+                    Vector2 pointBetweenPoints = (nextPoint - currentPoint) * (j / 20f) + currentPoint;
                     sprite.Draw(nullTexture, pointBetweenPoints, sourceRectangle, color, 0, Vector2.Zero, .08f, SpriteEffects.None, 0);
                 }
             }

@@ -162,7 +162,7 @@ namespace RacerLevelEditor
 
         public float ScaledGridSize
         {
-            get { return (float)m_grid.GridCellSize*Scale; }
+            get { return m_grid.GridCellSize * Scale; }
         }
 
 
@@ -875,8 +875,8 @@ namespace RacerLevelEditor
                                     {
                                         endSpecialBegin = curTrackSegment.FindLeftMost() + (m_specialSegments[layer][j] as Corkscrew).Location;
                                     }
-                                    float xDiff = (float)Math.Abs(endSpecialBegin.X - trackBegin.X);
-                                    float yDiff = (float)Math.Abs(endSpecialBegin.Y - trackBegin.Y);
+                                    float xDiff = Math.Abs(endSpecialBegin.X - trackBegin.X);
+                                    float yDiff = Math.Abs(endSpecialBegin.Y - trackBegin.Y);
 
                                     if ((xDiff <= 3 && yDiff <= 3) || (xDiff <= 3 && yDiff == 0) ||
                                         (yDiff <= 3 && xDiff == 0) || (xDiff == 0 && yDiff <= 3) ||
@@ -903,8 +903,8 @@ namespace RacerLevelEditor
                                     {
                                         endSpecialEnd = curTrackSegment.FindRightMost() + (m_specialSegments[layer][j] as Corkscrew).Location;
                                     }
-                                    xDiff = (float)Math.Abs(endSpecialEnd.X - trackBegin.X);
-                                    yDiff = (float)Math.Abs(endSpecialEnd.Y - trackBegin.Y);
+                                    xDiff = Math.Abs(endSpecialEnd.X - trackBegin.X);
+                                    yDiff = Math.Abs(endSpecialEnd.Y - trackBegin.Y);
 
                                     if ((xDiff <= 3 && yDiff <= 3) || (xDiff <= 3 && yDiff == 0)
                                         || (yDiff <= 3 && xDiff == 0) || (xDiff == 0 && yDiff <= 3)
@@ -917,8 +917,8 @@ namespace RacerLevelEditor
                                         (m_specialSegments[layer][j] as Corkscrew).EndTrackIndex = i;
                                     }
 
-                                    xDiff = (float)Math.Abs(endSpecialBegin.X - trackEnd.X);
-                                    yDiff = (float)Math.Abs(endSpecialBegin.Y - trackEnd.Y);
+                                    xDiff = Math.Abs(endSpecialBegin.X - trackEnd.X);
+                                    yDiff = Math.Abs(endSpecialBegin.Y - trackEnd.Y);
 
                                     if ((xDiff <= 3 && yDiff <= 3) || (xDiff <= 3 && yDiff == 0) ||
                                         (yDiff <= 3 && xDiff == 0) || (xDiff == 0 && yDiff <= 3)
@@ -931,8 +931,8 @@ namespace RacerLevelEditor
                                         (m_specialSegments[layer][j] as Corkscrew).BeginTrackIndex = i;
                                     }
 
-                                    xDiff = (float)Math.Abs(endSpecialEnd.X - trackEnd.X);
-                                    yDiff = (float)Math.Abs(endSpecialEnd.Y - trackEnd.Y);
+                                    xDiff = Math.Abs(endSpecialEnd.X - trackEnd.X);
+                                    yDiff = Math.Abs(endSpecialEnd.Y - trackEnd.Y);
 
                                     if ((xDiff <= 3 && yDiff <= 3) || (xDiff <= 3 && yDiff == 0)
                                         || (yDiff <= 3 && xDiff == 0) || (xDiff == 0 && yDiff <= 3) ||

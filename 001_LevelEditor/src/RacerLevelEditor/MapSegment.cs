@@ -361,21 +361,21 @@ namespace RacerLevelEditor
 				case Rotation.Rotate90:
 					CurrentRotation = Rotation.Rotate90;
 					m_rotation = (float)(Math.PI / 2);
-					Vector2 rOrigin = new Vector2((float)(Width / 2), (float)(Height / 2));
+					Vector2 rOrigin = new Vector2(Width / 2, Height / 2);
 
 					RotateTrackSegment(m_rotation, rOrigin,true);
 					break;
 				case Rotation.Rotate180:
 					CurrentRotation = Rotation.Rotate180;
 					m_rotation = (float)(Math.PI);
-					rOrigin = new Vector2((float)(Width / 2), (float)(Height / 2));
+					rOrigin = new Vector2(Width / 2, Height / 2);
 
 					RotateTrackSegment(m_rotation, rOrigin,false);
 					break;
 				case Rotation.Rotate270:
 					CurrentRotation = Rotation.Rotate270;
 					m_rotation = (float)(Math.PI + ((float)Math.PI / 2));
-					rOrigin = new Vector2((float)(Width/2), (float)(Height/2));
+					rOrigin = new Vector2(Width / 2, Height / 2);
 
 					RotateTrackSegment(m_rotation, rOrigin,true);
 					break;
@@ -491,7 +491,7 @@ namespace RacerLevelEditor
 		/// </summary>
 		private void FlipTrackHorizontal()
 		{
-			Vector2 boundaries = new Vector2((float)Width, (float)Height);
+			Vector2 boundaries = new Vector2(Width, Height);
 			for (int j = 0; j < Template.MaximumTrackSegments; j++)
 			{
 				m_trackSegments[j].Points.Reverse();
@@ -530,7 +530,7 @@ namespace RacerLevelEditor
 		/// </summary>
 		private void FlipTrackVertical()
 		{
-			Vector2 boundaries = new Vector2((float)Width, (float)Height);
+			Vector2 boundaries = new Vector2(Width, Height);
 			for (int j = 0; j < Template.MaximumTrackSegments; j++)
 			{
 				for (int i = 0; i < m_trackSegments[j].Points.Count; i++)
@@ -582,7 +582,7 @@ namespace RacerLevelEditor
 				case Rotation.Rotate90:
 					CurrentRotation = Rotation.Rotate90;
 					m_rotation = (float)(Math.PI / 2);
-                    origin = new Vector2((float)(Height / 2), (float)(Width / 2));
+                    origin = new Vector2(Height / 2, Width / 2);
 					//translate vectors to origin, rotate it, then add back to origin
 					//use this vector to rotate the track segment by it's rotation
 					RotateTrackSegment(m_rotation, origin, false);
@@ -592,7 +592,7 @@ namespace RacerLevelEditor
 				case Rotation.Rotate180:
 					CurrentRotation = Rotation.Rotate180;
 					m_rotation = (float)(Math.PI);
-                    origin = new Vector2((float)(Width / 2), (float)(Height / 2));
+                    origin = new Vector2(Width / 2, Height / 2);
 					//translate vectors to origin, rotate it, then add back to origin
 					//use this vector to rotate the track segment by it's rotation;
 					RotateTrackSegment(m_rotation, origin, false);
@@ -600,7 +600,7 @@ namespace RacerLevelEditor
 				case Rotation.Rotate270:
 					CurrentRotation = Rotation.Rotate270;
 					m_rotation = (float)(Math.PI+((float)Math.PI/2));
-                    origin = new Vector2((float)(Height / 2), (float)(Width / 2));
+                    origin = new Vector2(Height / 2, Width / 2);
 					//translate vectors to origin, rotate it, then add back to origin
 					//use this vector to rotate the track segment by it's rotation
 					RotateTrackSegment(m_rotation, origin, false);
@@ -637,7 +637,7 @@ namespace RacerLevelEditor
 					break;
 			}
 
-			Vector2 origin = new Vector2((float)(Height / 2), (float)(Width / 2));
+			Vector2 origin = new Vector2(Height / 2, Width / 2);
 			//translate vectors to origin, rotate it, then add back to origin
 			//use this vector to rotate the track segment by it's rotation
 			RotateLocation(currentScale);
@@ -691,8 +691,8 @@ namespace RacerLevelEditor
 					test = Vector2.Transform(test, rotationMatrix);
 
 					test += rotatedOrigin;
-					test.X = (float)Math.Round((double)test.X, 1);
-					test.Y = (float)Math.Round((double)test.Y, 1);
+					test.X = (float)Math.Round(test.X, 1);
+					test.Y = (float)Math.Round(test.Y, 1);
 
 					if (m_trackSegments[j].Points[i] == m_trackSegments[j].FindLeftMost())
 					{
@@ -734,8 +734,8 @@ namespace RacerLevelEditor
 				return false;
 			}
 
-			float xPosition = (float)(segment.m_location.X + (float)segment.Width);
-			float yPosition = (float)(segment.m_location.Y + (float)segment.Height);
+			float xPosition = segment.m_location.X + segment.Width;
+			float yPosition = segment.m_location.Y + segment.Height;
 
 			if (point.X >= segment.m_location.X && point.X < xPosition && point.Y >= segment.m_location.Y && point.Y < yPosition)
 			{
@@ -870,8 +870,8 @@ namespace RacerLevelEditor
 		public virtual void Draw(SpriteBatch sprite, Vector2 scroll, float scale, Texture2D nullTexture, Color color, SpriteSheet spriteSheet)
 		{
 			Vector2 location = new Vector2();
-			Vector2 origin = new Vector2((float)(m_template.Width / 2), (float)(m_template.Height / 2));
-			Vector2 origin2 = new Vector2((float)(Width / 2), (float)(Height / 2));
+			Vector2 origin = new Vector2(m_template.Width / 2, m_template.Height / 2);
+			Vector2 origin2 = new Vector2(Width / 2, Height / 2);
 			
 			if (scale == 1 || IsDragged)
 			{

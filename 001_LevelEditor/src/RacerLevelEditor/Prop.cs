@@ -73,9 +73,9 @@ namespace RacerLevelEditor
                     for (int i = 0; i < 20; i++) // 20 dots for each segment
                     {
                         newPoint = points[j + 1] - scroll;
-                        Vector2 direction = (newPoint - startNewPoint) * (float)(((float)i) / 20) + startNewPoint;
+                        Vector2 direction = (newPoint - startNewPoint) * ((float)i / 20) + startNewPoint;
                         // Create the color for the pixel
-                        Color bubbleColor = new Color((byte)255, (byte)255, (byte)255, (byte)90);
+                        Color bubbleColor = new Color(255, 255, 255, 90);
                         sprite.Draw(nullTexture, direction, source, clr, 0.0f, Vector2.Zero, .08f, SpriteEffects.None, 0);
                     }
                 }

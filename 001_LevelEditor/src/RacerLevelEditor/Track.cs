@@ -380,7 +380,7 @@ namespace RacerLevelEditor
                     for (int j = 0; j < 20; j++)
                     {
                         nextPoint = m_points[i + 1] * scale - scroll;
-                        Vector2 pointBetweenPoints = (nextPoint - currentPoint) * (float)(j / (20f)) + currentPoint;
+                        Vector2 pointBetweenPoints = (nextPoint - currentPoint) * (j / 20f) + currentPoint;
                         sprite.Draw(nullTexture, pointBetweenPoints, sourceRectangle, trackColor, 0, Vector2.Zero, .08f, SpriteEffects.None, 0);
                     }
                 }

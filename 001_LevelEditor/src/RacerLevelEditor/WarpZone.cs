@@ -139,7 +139,7 @@ namespace RacerLevelEditor
                     for (int j = 0; j < 20; j++)
                     {
                         nextPoint = points[i + 1] - scroll;
-                        Vector2 pointBetweenPoints = (nextPoint - currentPoint) * (float)((float)j / (20f)) + currentPoint;
+                        Vector2 pointBetweenPoints = (nextPoint - currentPoint) * ((float)j / 20f) + currentPoint;
                         sprite.Draw(nullTexture, pointBetweenPoints, source, currentColor, 0, Vector2.Zero, .08f, SpriteEffects.None, 0);
                     }
                 }

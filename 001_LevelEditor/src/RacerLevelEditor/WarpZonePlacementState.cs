@@ -31,7 +31,7 @@ namespace RacerLevelEditor
 			m_currentSubState = WarpZoneSubStates.PlaceUpperLeft;
             m_currentWarpZoneIndex = -1;
 
-			m_contextMessageStartLoc = new Vector2((float)parentGui.ContextWindowPosition.X, (float)parentGui.ContextWindowPosition.Y);
+			m_contextMessageStartLoc = new Vector2(parentGui.ContextWindowPosition.X, parentGui.ContextWindowPosition.Y);
 
 			//register with input managers
 			parentGui.EditorMouse.LeftButtonDown += new System.EventHandler(LeftMousePressed);
@@ -80,7 +80,7 @@ namespace RacerLevelEditor
 				{
 					case WarpZoneSubStates.PlaceUpperLeft:
 						m_currentWarpZone = new WarpZone(m_parentGUI.CurrentLayer);
-						mouseLoc = new Vector2((float)m_editorMouse.CurrentX + m_parentState.Scroll.X, (float)m_editorMouse.CurrentY + m_parentState.Scroll.Y);
+						mouseLoc = new Vector2(m_editorMouse.CurrentX + m_parentState.Scroll.X, m_editorMouse.CurrentY + m_parentState.Scroll.Y);
 
 						//convert mouse data correctly
 						mouseLoc.X = (mouseLoc.X / m_parentGUI.Map.Scale) - ((mouseLoc.X / m_parentGUI.Map.Scale) % m_parentGUI.Map.GridSize);
@@ -98,7 +98,7 @@ namespace RacerLevelEditor
 						m_parentGUI.AddMessage("DEL to cancel.", "warpMsg", -1, new Vector2(m_contextMessageStartLoc.X, m_contextMessageStartLoc.Y + 40));
 						break;
 					case WarpZoneSubStates.PlaceLowerRight:
-						mouseLoc = new Vector2((float)m_editorMouse.CurrentX + m_parentState.Scroll.X, (float)m_editorMouse.CurrentY + m_parentState.Scroll.Y);
+						mouseLoc = new Vector2(m_editorMouse.CurrentX + m_parentState.Scroll.X, m_editorMouse.CurrentY + m_parentState.Scroll.Y);
 
 						//convert mouse data correctly
 						mouseLoc.X = (mouseLoc.X / m_parentGUI.Map.Scale) - ((mouseLoc.X / m_parentGUI.Map.Scale) % m_parentGUI.Map.GridSize);
@@ -117,7 +117,7 @@ namespace RacerLevelEditor
 							m_contextMessageStartLoc.Y + 40));
 						break;
 					case WarpZoneSubStates.PlaceWarpToLoc:
-						mouseLoc = new Vector2((float)m_editorMouse.CurrentX + m_parentState.Scroll.X, (float)m_editorMouse.CurrentY + m_parentState.Scroll.Y);
+						mouseLoc = new Vector2(m_editorMouse.CurrentX + m_parentState.Scroll.X, m_editorMouse.CurrentY + m_parentState.Scroll.Y);
 
 						//convert mouse data correctly
 						mouseLoc /= m_parentGUI.Map.Scale;
