@@ -141,17 +141,17 @@ namespace RacerLevelEditor
         public override void UpdateZone(float scale)
         {
             DrawScale = scale;
-            Vector2 ac = m_location * scale;
-            Vector2 cb = new Vector2(ac.X + CHECKPOINT_XOFFSET * scale, ac.Y);
-            this.TopPoint = new Vector2(cb.X + CHECKPOINT_WIDTH * scale / 2, cb.Y - 180 * scale);
-            this.BottomPoint = new Vector2(this.TopPoint.X, cb.Y + (CHECKPOINT_HEIGHT + 140) * scale);
+            Vector2 scaledLocation = m_location * scale;
+            Vector2 offsetLocation = new Vector2(scaledLocation.X + CHECKPOINT_XOFFSET * scale, scaledLocation.Y);
+            this.TopPoint = new Vector2(offsetLocation.X + CHECKPOINT_WIDTH * scale / 2, offsetLocation.Y - 180 * scale);
+            this.BottomPoint = new Vector2(this.TopPoint.X, offsetLocation.Y + (CHECKPOINT_HEIGHT + CHECKPOINT_YOFFSET) * scale);
         }
 
         public override void Update(GameTime gameTime, float scale)
         {
-            Vector2 ac = new Vector2(m_location.X + CHECKPOINT_XOFFSET, m_location.Y);
-            this.TopPoint = new Vector2(ac.X + CHECKPOINT_WIDTH * scale / 2, ac.Y - 180 * scale / 2);
-            this.BottomPoint = new Vector2(this.TopPoint.X, ac.Y + (CHECKPOINT_HEIGHT + 140) * scale);
+            Vector2 offsetLocation = new Vector2(m_location.X + CHECKPOINT_XOFFSET, m_location.Y);
+            this.TopPoint = new Vector2(offsetLocation.X + CHECKPOINT_WIDTH * scale / 2, offsetLocation.Y - 180 * scale / 2);
+            this.BottomPoint = new Vector2(this.TopPoint.X, offsetLocation.Y + (CHECKPOINT_HEIGHT + CHECKPOINT_YOFFSET) * scale);
         }
 
         private void DrawLine(SpriteBatch sprite, Vector2 scroll, float scale, Texture2D nullTexture, float gridSize, Color trackColor)

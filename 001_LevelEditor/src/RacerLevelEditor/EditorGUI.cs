@@ -10,8 +10,8 @@ namespace RacerLevelEditor
 {
     public class EditorGUI
     {
-        private EditorMouse m_racerMouse;
-        private EditorInput m_racerInput;
+        private EditorMouse m_editorMouse;
+        private EditorInput m_editorInput;
         private Palette m_palette;
 
         private Point m_paletteLocation;
@@ -48,8 +48,6 @@ namespace RacerLevelEditor
         private MapEditorState m_mapEditorState;
         private TemplateEditorState m_templateEditorState;
 
-        private EditorInput m_editorInput;
-        private EditorMouse m_editorMouse;
         private int m_screenWidth;
         private int m_screenHeight;
         private Map m_map;
@@ -67,8 +65,8 @@ namespace RacerLevelEditor
 
             m_map = new Map(GRID_CELLSIZE, m_numberOfLayers, m_content);
             m_map.Scale = SCALE;
-            m_racerMouse = new EditorMouse();
-            m_racerInput = new EditorInput(m_map);
+            m_editorMouse = new EditorMouse();
+            m_editorInput = new EditorInput(m_map);
 
             m_screenWidth = screenWidth;
             m_screenHeight = screenHeight;
@@ -181,13 +179,13 @@ namespace RacerLevelEditor
 
         public EditorMouse EditorMouse
         {
-            get { return m_racerMouse; }
+            get { return m_editorMouse; }
         }
 
         public EditorInput EditorInput
         {
-            get { return m_racerInput; }
-            set { m_racerInput = value; }
+            get { return m_editorInput; }
+            set { m_editorInput = value; }
         }
 
         public Map Map
@@ -231,8 +229,8 @@ namespace RacerLevelEditor
         }
         public void Update(GameTime gameTime)
         {
-            m_racerMouse.Update(gameTime);
-            m_racerInput.Update(gameTime);
+            m_editorMouse.Update(gameTime);
+            m_editorInput.Update(gameTime);
             m_mapEditorState.Update(gameTime);
 
             if (CurrentTrack >= Map.TrackList.Count && Map.TrackList.Count > 0)
@@ -270,8 +268,8 @@ namespace RacerLevelEditor
                 }
             }
 
-            m_racerMouse.CompleteUpdate();
-            m_racerInput.CompleteUpdate();
+            m_editorMouse.CompleteUpdate();
+            m_editorInput.CompleteUpdate();
         }
 
         public void Draw()

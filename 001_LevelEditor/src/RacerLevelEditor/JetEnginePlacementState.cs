@@ -385,22 +385,22 @@ namespace RacerLevelEditor
                         }
                         if (!same)
                         {
-                            string jetEngingeRotationString = TextEntry(currKeys[n], jetEngineRotation.ToString("G7"));
+                            string jetEngineRotationString = TextEntry(currKeys[n], jetEngineRotation.ToString("G7"));
 
-                            if (jetEngingeRotationString == "")
+                            if (jetEngineRotationString == "")
                             {
-                                jetEngingeRotationString = "0";
+                                jetEngineRotationString = "0";
                             }
 
                             try
                             {
-                                (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).RotationValue = MathHelper.ToRadians(float.Parse(jetEngingeRotationString));
+                                (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).RotationValue = MathHelper.ToRadians(float.Parse(jetEngineRotationString));
                             }
                             catch(Exception er)
                             {
                                 string error = er.Message;
-                                jetEngingeRotationString = "0";
-                                (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).RotationValue = MathHelper.ToRadians(float.Parse(jetEngingeRotationString));
+                                jetEngineRotationString = "0";
+                                (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).RotationValue = MathHelper.ToRadians(float.Parse(jetEngineRotationString));
                             }
                         }
                     }

@@ -161,7 +161,7 @@ namespace RacerLevelEditor
             
             if (loadCurrentLevelVersion == true)
             {
-                int temptTemplatesInUse = m_fileReaderHandle.ReadInt32();
+                int templatesInUse = m_fileReaderHandle.ReadInt32();
                 long templateStreamLocation = m_fileReaderHandle.BaseStream.Position;
                 int endSeperator = m_fileReaderHandle.ReadInt32();
                 while (endSeperator != -1)
@@ -213,7 +213,7 @@ namespace RacerLevelEditor
             
             if (loadCurrentLevelVersion == true)
             {
-                int temptTemplatesInUse = m_fileReaderHandle.ReadInt32();
+                int templatesInUse = m_fileReaderHandle.ReadInt32();
                 long templateStreamLocation = m_fileReaderHandle.BaseStream.Position;
                 int endSeperator = m_fileReaderHandle.ReadInt32();
                 while (endSeperator != -1)
@@ -481,14 +481,14 @@ namespace RacerLevelEditor
                     }
 
                     //Load the track layers
-                    int numberOfTracks1 = m_fileReaderHandle.ReadInt32();
-                    for (int flagIndex = 0; flagIndex < numberOfTracks1; ++flagIndex)
+                    int numberOfTrackLayers = m_fileReaderHandle.ReadInt32();
+                    for (int trackLayerIndex = 0; trackLayerIndex < numberOfTrackLayers; ++trackLayerIndex)
                     {
                         tempTrack.AddLayer(m_fileReaderHandle.ReadInt32());
                     }
 
-                    int numberOfTIndex = m_fileReaderHandle.ReadInt32();
-                    for (int index = 0; index < numberOfTIndex; ++index)
+                    int numberOfRotationVectors = m_fileReaderHandle.ReadInt32();
+                    for (int index = 0; index < numberOfRotationVectors; ++index)
                     {
                         tempTrack.AddRotationVector(new Vector2(m_fileReaderHandle.ReadSingle(), m_fileReaderHandle.ReadSingle()));
                     }
@@ -541,8 +541,8 @@ namespace RacerLevelEditor
                     }
 
                     //Load the track layers
-                    int numberOfTracks1 = m_fileReaderHandle.ReadInt32();
-                    for (int flagIndex = 0; flagIndex < numberOfTracks1; ++flagIndex)
+                    int numberOfTrackLayers = m_fileReaderHandle.ReadInt32();
+                    for (int trackLayerIndex = 0; trackLayerIndex < numberOfTrackLayers; ++trackLayerIndex)
                     {
                         tempTrack.AddLayer(m_fileReaderHandle.ReadInt32());
                     }
@@ -727,14 +727,14 @@ namespace RacerLevelEditor
                                         float x = m_fileReaderHandle.ReadSingle();
                                         float y = m_fileReaderHandle.ReadSingle();
                                     }
-                                    float jrX = m_fileReaderHandle.ReadSingle();
-                                    float jrY = m_fileReaderHandle.ReadSingle();
-                                    float centX = m_fileReaderHandle.ReadSingle();
-                                    float cenY = m_fileReaderHandle.ReadSingle();
+                                    float jetRotationX = m_fileReaderHandle.ReadSingle();
+                                    float jetRotationY = m_fileReaderHandle.ReadSingle();
+                                    float centerX = m_fileReaderHandle.ReadSingle();
+                                    float centerY = m_fileReaderHandle.ReadSingle();
 
                                     float offset = m_fileReaderHandle.ReadSingle();
-                                    float wF = m_fileReaderHandle.ReadSingle();
-                                    float lF = m_fileReaderHandle.ReadSingle();
+                                    float widthFactor = m_fileReaderHandle.ReadSingle();
+                                    float lengthFactor = m_fileReaderHandle.ReadSingle();
                                     float posX = m_fileReaderHandle.ReadSingle();
                                     float posY = m_fileReaderHandle.ReadSingle();
                                     float halfX = m_fileReaderHandle.ReadSingle();

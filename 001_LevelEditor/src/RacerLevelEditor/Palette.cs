@@ -73,23 +73,23 @@ namespace RacerLevelEditor
                 if (m_templateInfo[i].m_pageNumber == m_currentPage)
                 {
                     spriteBatch.Draw(spriteSheets[m_templateInfo[i].m_spriteSheetNumber].Texture, 
-                        m_templateInfo[i].m_templateScreenLocations, m_templateInfo[i].m_templateTextures, Color.White);
+                        m_templateInfo[i].m_templateScreenLocation, m_templateInfo[i].m_templateSourceRectangle, Color.White);
 
                     text.Color = Color.White;
 
                     char[] cutter = { '_' };
-                    string templateName = m_templateInfo[i].m_templateNames.Split(cutter)[0];
+                    string templateName = m_templateInfo[i].m_templateName.Split(cutter)[0];
                     string templatePage = "(" + (m_templateInfo[i].m_pageIndex + 1) + ")";
 
-                    text.DrawText(m_templateInfo[i].m_templateScreenLocations.X + 50, m_templateInfo[i].m_templateScreenLocations.Y, templatePage, 0.75f, false);
+                    text.DrawText(m_templateInfo[i].m_templateScreenLocation.X + 50, m_templateInfo[i].m_templateScreenLocation.Y, templatePage, 0.75f, false);
 
                     if (templateName.Length <= 13)
                     {
-                        text.DrawText(m_templateInfo[i].m_templateScreenLocations.X + 50, m_templateInfo[i].m_templateScreenLocations.Y + 25, templateName, 0.75f, false);
+                        text.DrawText(m_templateInfo[i].m_templateScreenLocation.X + 50, m_templateInfo[i].m_templateScreenLocation.Y + 25, templateName, 0.75f, false);
                     }
                     else
                     {
-                        text.DrawText(m_templateInfo[i].m_templateScreenLocations.X + 50, m_templateInfo[i].m_templateScreenLocations.Y + 25, templateName, 0.55f, false);
+                        text.DrawText(m_templateInfo[i].m_templateScreenLocation.X + 50, m_templateInfo[i].m_templateScreenLocation.Y + 25, templateName, 0.55f, false);
                     }
                 }
             }
@@ -163,9 +163,9 @@ namespace RacerLevelEditor
 
                     pageIndex++;
 
-                    paletteTemplateInfo.m_templateNames = map.Templates[i].Name;
-                    paletteTemplateInfo.m_templateScreenLocations = location;
-                    paletteTemplateInfo.m_templateTextures = spriteSheet.SourceRectangle(map.Templates[i].SpriteSheetIndex);
+                    paletteTemplateInfo.m_templateName = map.Templates[i].Name;
+                    paletteTemplateInfo.m_templateScreenLocation = location;
+                    paletteTemplateInfo.m_templateSourceRectangle = spriteSheet.SourceRectangle(map.Templates[i].SpriteSheetIndex);
                     paletteTemplateInfo.m_pageNumber = pageNumber;
                     paletteTemplateInfo.m_spriteSheetNumber = map.Templates[i].SpriteSheetNumber;
 
@@ -209,7 +209,7 @@ namespace RacerLevelEditor
             {
                 if (m_currentPage == m_templateInfo[i].m_pageNumber)
                 {
-                    Rectangle templateLocations = m_templateInfo[i].m_templateScreenLocations;
+                    Rectangle templateLocations = m_templateInfo[i].m_templateScreenLocation;
 
                     if (x > templateLocations.X && x < templateLocations.X + templateLocations.Width &&
                         y > templateLocations.Y && y < templateLocations.Y + templateLocations.Height)
@@ -242,9 +242,9 @@ namespace RacerLevelEditor
 
         struct PaletteTemplateInfo
         {
-            public Rectangle m_templateScreenLocations;
-            public Rectangle m_templateTextures;
-            public string m_templateNames;
+            public Rectangle m_templateScreenLocation;
+            public Rectangle m_templateSourceRectangle;
+            public string m_templateName;
             public int m_pageNumber;
             public int m_pageIndex;
             public int m_spriteSheetNumber;
