@@ -22,14 +22,14 @@ namespace RacerCustomPipelineExample
 
         protected override void LoadContent()
         {
-            //R1: sprite sheets
+            //sprite sheets
             SpriteSheet spriteSheet = Content.Load<SpriteSheet>("SharedContent/Tracks/TrackSheet");
             Console.WriteLine("SpriteSheet TrackSheet: " + spriteSheet.Type + ", " + spriteSheet.Count + " sprites: " + string.Join(", ", spriteSheet.SpriteNames));
             int jetIndex = spriteSheet.GetIndex("jet_1");
             Console.WriteLine("  jet_1 is sprite " + jetIndex + ": " + spriteSheet.SourceRectangle("jet_1") + "; sprite " + jetIndex + " is " +
                 spriteSheet.GetName(jetIndex) + ": " + spriteSheet.SourceRectangle(jetIndex));
 
-            //R2: backgrounds and their layers
+            //backgrounds and their layers
             Background background = Content.Load<Background>("SharedContent/Backgrounds/Sky");
             Console.WriteLine("Background Sky: texture " + background.BackTextureName + ", position " + background.BackTexturePosition +
                 ", scroll speed " + background.BackScrollSpeed + ", scroll type " + background.BackScrollType);
@@ -47,7 +47,7 @@ namespace RacerCustomPipelineExample
             Console.WriteLine("  " + layerTexture.Width + "x" + layerTexture.Height + " laid out with scroll " + initialScroll + ": " +
                 string.Join(" ", currentDestinations));
 
-            //R3: medal times
+            //medal times
             MedalTimes medalTimes = Content.Load<MedalTimes>("SharedContent/MedalTimes");
             foreach (KeyValuePair<string, List<float>> level in medalTimes.MedalTimesCollection)
             {
