@@ -22,7 +22,6 @@ namespace RacerLevelEditor
         #endregion //Static Fields
 
         #region Fields
-        int m_mapSegmentIndex;
         private float DrawScale = 1f;
         #endregion //Fields
 

@@ -234,10 +234,6 @@ namespace RacerLevelEditor
         }
 
         /// <summary>
-        /// Store the current path of the map file
-        /// </summary>
-        string m_path = "maps";
-        /// <summary>
         /// Gets and Sets the path of the level file
         /// </summary>
         public string Path { get; set; }
