@@ -21,7 +21,7 @@ namespace RacerTests
         static readonly Point LeftIcon = new Point(1130, 560), RightIcon = new Point(1165, 560);
         static readonly Point LoadIcon = new Point(1200, 560), SaveIcon = new Point(1230, 560);
         static readonly Point LayerText = new Point(1125, 515), TrackText = new Point(1190, 515);
-        static readonly Point SpecialSegmentText = new Point(1125, 540), ZoomResetText = new Point(1232, 540);
+        static readonly Point SpecialSegmentText = new Point(1125, 540), ZoomResetText = new Point(1232, 540), ZoomResetTextEnd = new Point(1244, 540);
         static readonly Point PathText = new Point(1125, 15), BackgroundText = new Point(1125, 35);
         static readonly Point RotationValue = new Point(1189, 597), ForceValue = new Point(1172, 617);
         static readonly Point GridWidthUp = new Point(1238, 596), GridWidthDown = new Point(1252, 596);
@@ -239,6 +239,15 @@ namespace RacerTests
                 Drop("reverse_1", new Vector2(640, 128));
                 Track ring = Map.TrackList.Single(track => track.Points.Min(point => point.X) == 640);
                 Assert.Equal(5, ring.Points.Distinct().Count());
+
+                // the ends of two stacked segments a pixel apart are merged into the lower one
+                int caps = m_editor.TemplateIndex("caps_1");
+                Map.Templates[caps].AddPoint(0, new Vector2(32, 0), Map.GridSize, Template.SnapStyle.Grid, true, true);
+                Map.Templates[caps].AddPoint(0, new Vector2(32, 63), Map.GridSize, Template.SnapStyle.None, true, true);
+                Drop("caps_1", new Vector2(896, 64));
+                Drop("caps_1", new Vector2(896, 128));
+                Track stacked = Map.TrackList.Single(track => track.Points.Min(point => point.X) == 928);
+                Assert.Equal(new[] { new Vector2(928, 64), new Vector2(928, 128), new Vector2(928, 191) }, stacked.Points);
             });
         }
 
@@ -295,6 +304,13 @@ namespace RacerTests
                 m_editor.Press(Keys.Delete);
                 Assert.Single(Map.SpecialSegments[0]);
                 Assert.True(m_editor.MapEditor.HasFocus);
+
+                // a zone placed from its lower right corner covers the same area
+                m_editor.Press(Keys.W);
+                m_editor.Click(200, 200);
+                m_editor.Click(100, 100);
+                m_editor.Click(300, 250);
+                Assert.Equal(warpZone.Rectangle, Map.SpecialSegments[0].OfType<WarpZone>().Last().Rectangle);
             });
         }
 
@@ -367,6 +383,13 @@ namespace RacerTests
                 Assert.Equal(0.75f, jetEngine.WidthFactor);
                 Assert.Equal(-2, Map.Grid.GetGridValue(11, 10));
                 m_editor.Gui.Draw();
+
+                // Delete held while a jet engine is taken from the palette cancels it before it is on the cursor
+                m_editor.Click(1130, PaletteSlotY[5]);
+                m_editor.Frame(Keys.Delete);
+                m_editor.Frame();
+                Assert.True(m_editor.MapEditor.HasFocus);
+                Assert.Single(Map.SpecialSegments[0]);
             });
         }
 
@@ -515,6 +538,9 @@ namespace RacerTests
                 m_editor.Press(Keys.Up);
                 Assert.Equal(1.25f, Map.Scale);
                 m_editor.Click(ZoomResetText.X, ZoomResetText.Y);
+                Assert.Equal(1.0f, Map.Scale);
+                m_editor.Press(Keys.Up);
+                m_editor.Click(ZoomResetTextEnd.X, ZoomResetTextEnd.Y);
                 Assert.Equal(1.0f, Map.Scale);
                 m_editor.Press(Keys.Down);
                 Assert.Equal(0.75f, Map.Scale);

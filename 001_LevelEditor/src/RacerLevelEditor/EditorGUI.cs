@@ -238,7 +238,7 @@ namespace RacerLevelEditor
                 CurrentTrack = Map.TrackList.Count - 1;
             }
 
-            for (int i = 0; i < m_errorMessages.Count; i++)
+            for (int i = m_errorMessages.Count - 1; i >= 0; i--)
             {
                 if (m_errorMessages[i].m_displayMessage && m_errorMessages[i].m_messageDisplayTime != -1)
                 {
@@ -253,7 +253,7 @@ namespace RacerLevelEditor
                 }
             }
 
-            for (int i = 0; i < m_displayMessages.Count; i++)
+            for (int i = m_displayMessages.Count - 1; i >= 0; i--)
             {
                 if (m_displayMessages[i].m_displayMessage && m_displayMessages[i].m_messageDisplayTime != -1)
                 {
@@ -540,7 +540,7 @@ namespace RacerLevelEditor
         public bool OnZoomResetText()
         {
             if (EditorMouse.CurrentX >= m_iconPaletteLocation.X + 110 && EditorMouse.CurrentY >= m_iconPaletteLocation.Y + 20 &&
-                EditorMouse.CurrentX <= m_iconPaletteLocation.X + 110 + m_spriteFont.MeasureString("z").X * m_textSize &&
+                EditorMouse.CurrentX <= m_iconPaletteLocation.X + 110 + m_spriteFont.MeasureString("(z)").X * m_textSize &&
                 EditorMouse.CurrentY <= m_iconPaletteLocation.Y + 20 + m_spriteFont.MeasureString("(z)").Y * m_textSize)
             {
                 return true;
@@ -704,12 +704,14 @@ namespace RacerLevelEditor
                         {
                             if (m_errorMessages[i].m_tag.Equals(tag))
                             {
+                                m_errorMessages[i].m_currentMessage = message;
                                 m_errorMessages[i].m_messageDisplayTime = displayTime;
                                 m_errorMessages[i].m_displayMessagePosition = position;
                                 m_errorMessages[i].m_messageType = DisplayMessage.MessageType.Error;
                                 return;
                             }
                         }
+                        m_errorMessages.Add(new DisplayMessage(tag, message, displayTime, position));
                         break;
                     }
             }

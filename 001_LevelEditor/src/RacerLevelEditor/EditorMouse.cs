@@ -64,6 +64,15 @@ namespace RacerLevelEditor
                 m_mouseMiddleButtonDown = false;
             }
 
+            if (m_currentState.MiddleButton == ButtonState.Released && m_previousState.MiddleButton == ButtonState.Pressed)
+            {
+                m_mouseMiddleButtonUp = true;
+            }
+            else
+            {
+                m_mouseMiddleButtonUp = false;
+            }
+
             if (m_currentState.ScrollWheelValue != m_previousState.ScrollWheelValue)
             {
                 m_mouseScrollWheelChanged = true;
@@ -176,8 +185,7 @@ namespace RacerLevelEditor
 
             if (m_mouseMiddleButtonUp == true)
             {
-                if (m_previousState.MiddleButton == ButtonState.Pressed &&
-                    m_currentState.MiddleButton == ButtonState.Released)
+                if (MiddleButtonUp != null)
                 {
                     MiddleButtonUp(this, EventArgs.Empty);
                 }

@@ -50,7 +50,8 @@ namespace RacerLevelEditor
         
         public void SetGridValue(int x, int y, int value)
         {
-            m_gridHash.Add(new Vector2(x, y), value);
+            m_gridHash[new Vector2(x, y)] = value;
+            m_cachedPosition = new Vector2(-1, -1);
         }
 
         public int GetGridValue(int x, int y)
@@ -81,6 +82,7 @@ namespace RacerLevelEditor
                     m_gridHash.Add(new Vector2(xIndex, yIndex), templateIndex);
                 }
             }
+            m_cachedPosition = new Vector2(-1, -1);
         }
 
         public void FreeBlock(int x, int y, int width, int height)
@@ -92,6 +94,7 @@ namespace RacerLevelEditor
                     m_gridHash.Remove(new Vector2(xIndex, yIndex));
                 }
             }
+            m_cachedPosition = new Vector2(-1, -1);
         }
 
         public int GetSegment(int x, int y, Vector2 scroll, float scale)
@@ -130,7 +133,7 @@ namespace RacerLevelEditor
                     }
                 }
             }
-            m_distinctSegments = m_tempCellRadius.Distinct();
+            m_distinctSegments = m_tempCellRadius.Distinct().ToList();
             return m_distinctSegments;
         }
 

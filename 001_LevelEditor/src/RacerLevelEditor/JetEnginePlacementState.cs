@@ -163,11 +163,11 @@ namespace RacerLevelEditor
                         // remove it
                         RemoveSpecialSegment((int)segmentLocation.X / m_parentGUI.Map.GridSize, (int)segmentLocation.Y / m_parentGUI.Map.GridSize, m_currentJetEngineIndex);
                     }
-                    else
-                    {
-                        // jet engine was not placed, so stop updating it
-                        (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).IsBeingUpdated = false;
-                    }
+                }
+                else
+                {
+                    // jet engine was placed, so stop updating it
+                    (m_parentGUI.Map.SpecialSegments[m_parentGUI.CurrentLayer][m_currentJetEngineIndex] as JetEngine).IsBeingUpdated = false;
                 }
 
                 m_parentGUI.RemoveAllMessages();
@@ -208,7 +208,7 @@ namespace RacerLevelEditor
 
         protected override void UpArrowPressed(object sender, EventArgs e)
         {
-            base.CtrlPressed(sender, e);
+            base.UpArrowPressed(sender, e);
 
             if (HasFocus)
             {
@@ -227,7 +227,7 @@ namespace RacerLevelEditor
 
         protected override void DownArrowPressed(object sender, EventArgs e)
         {
-            base.CtrlPressed(sender, e);
+            base.DownArrowPressed(sender, e);
 
             if (HasFocus)
             {
@@ -246,7 +246,7 @@ namespace RacerLevelEditor
 
         protected override void LeftArrowPressed(object sender, EventArgs e)
         {
-            base.CtrlPressed(sender, e);
+            base.LeftArrowPressed(sender, e);
 
             if (HasFocus)
             {
@@ -264,7 +264,7 @@ namespace RacerLevelEditor
 
         protected override void RightArrowPressed(object sender, EventArgs e)
         {
-            base.CtrlPressed(sender, e);
+            base.RightArrowPressed(sender, e);
 
             if (HasFocus)
             {

@@ -705,7 +705,7 @@ namespace RacerLevelEditor
 
                                 currentSheet = m_spriteSheets[m_mapSegments[layer, i].Template.SpriteSheetNumber];
 
-                                m_mapSegments[layer, i].Draw(sprite, scroll, Scale, nullTexture, tint, currentSheet);
+                                m_mapSegments[layer, i].Draw(sprite, scroll, scale, nullTexture, tint, currentSheet);
                             }
 
                         }
@@ -754,7 +754,7 @@ namespace RacerLevelEditor
 
                         if (CurrentState != State.Game)
                         {
-                            m_specialSegments[layer][i].Draw(sprite, scroll, Scale, nullTexture, toUse, m_gridSize, currentSheet);
+                            m_specialSegments[layer][i].Draw(sprite, scroll, scale, nullTexture, toUse, m_gridSize, currentSheet);
                         }
 
                     }
@@ -778,14 +778,14 @@ namespace RacerLevelEditor
                     }
 
                     currentSheet = m_spriteSheets[m_propSegments[layer][i].Template.SpriteSheetNumber];
-                    m_propSegments[layer][i].Draw(sprite, scroll, Scale, nullTexture, toUse, m_gridSize, currentSheet, false);
+                    m_propSegments[layer][i].Draw(sprite, scroll, scale, nullTexture, toUse, m_gridSize, currentSheet, false);
                 }
             }
         }
 
         public void Draw(SpriteBatch sprite, Vector2 scroll, Texture2D nullTexture, float scale)
         {
-            Draw(sprite, scroll, nullTexture, Scale, false, 0, 0, 0, 0);
+            Draw(sprite, scroll, nullTexture, scale, false, 0, 0, 0, 0);
         }
         #endregion
 
@@ -1339,7 +1339,7 @@ namespace RacerLevelEditor
 
 
 
-                    if (Math.Abs(x) <= 3 && Math.Abs(y) <= 3)
+                    if (Math.Abs(x) <= 3 && Math.Abs(y) <= 3 && Math.Abs(x) >= Math.Abs(y))
                     {
                         if (second.X > first.X)
                         {

@@ -82,6 +82,7 @@ namespace RacerLevelEditor
 
         public Boolean DrawClickText(float x, float y, string text, float mouseX, float mouseY, Color textColor, Boolean mouseClick)
         {
+            Color configuredColor = m_color;
             m_color = textColor;
             Boolean retVal = false;
 
@@ -97,7 +98,7 @@ namespace RacerLevelEditor
             }
 
             DrawText(x, y, text);
-            m_color = Color.White;
+            m_color = configuredColor;
 
             return retVal;
         }

@@ -72,7 +72,7 @@ namespace RacerLevelEditor
 
             int width = System.Math.Abs((int)(UpperLeftCorner.X - LowerRightCorner.X));
             int height = System.Math.Abs((int)(UpperLeftCorner.Y - LowerRightCorner.Y));
-            Rectangle = new Rectangle((int)UpperLeftCorner.X, (int)UpperLeftCorner.Y, width, height);
+            Rectangle = new Rectangle((int)System.Math.Min(UpperLeftCorner.X, LowerRightCorner.X), (int)System.Math.Min(UpperLeftCorner.Y, LowerRightCorner.Y), width, height);
 
             m_segmentType = Template.SpecialSegmentType.Warpzone;
             Layer = layer;
@@ -83,7 +83,7 @@ namespace RacerLevelEditor
         {
             int width = System.Math.Abs((int)(UpperLeftCorner.X - LowerRightCorner.X));
             int height = System.Math.Abs((int)(UpperLeftCorner.Y - LowerRightCorner.Y));
-            Rectangle = new Rectangle((int)UpperLeftCorner.X, (int)UpperLeftCorner.Y, width, height);
+            Rectangle = new Rectangle((int)System.Math.Min(UpperLeftCorner.X, LowerRightCorner.X), (int)System.Math.Min(UpperLeftCorner.Y, LowerRightCorner.Y), width, height);
             m_poly  = new Polygon((UpperLeftCorner - UpperLeftCorner) * scale,
                                            (LowerRightCorner - UpperLeftCorner) * scale);
             m_poly.Transform(UpperLeftCorner * scale, 0);
@@ -105,7 +105,7 @@ namespace RacerLevelEditor
 
             if (LowerRightCorner.X != -1 && LowerRightCorner.Y != -1)
             {
-                Rectangle zone = new Rectangle((int)(UpperLeftCorner.X * scale - scroll.X), (int)(UpperLeftCorner.Y * scale - scroll.Y),
+                Rectangle zone = new Rectangle((int)(Rectangle.X * scale - scroll.X), (int)(Rectangle.Y * scale - scroll.Y),
                     (int)(Rectangle.Width * scale), (int)(Rectangle.Height * scale));
                 sprite.Draw(nullTexture, zone, new Color(color.R, color.G, color.B, (byte)75));
             }
@@ -120,7 +120,7 @@ namespace RacerLevelEditor
         {
             int width = System.Math.Abs((int)((UpperLeftCorner.X - LowerRightCorner.X) * scale));
             int height = System.Math.Abs((int)((UpperLeftCorner.Y - LowerRightCorner.Y) * scale));
-            Vector2 warpZoneCenterPoint = new Vector2((UpperLeftCorner.X * scale) + (width / 2), (UpperLeftCorner.Y * scale) + (height / 2));
+            Vector2 warpZoneCenterPoint = new Vector2((Rectangle.X * scale) + (width / 2), (Rectangle.Y * scale) + (height / 2));
             List<Vector2> points = new List<Vector2>();
             points.Add(warpZoneCenterPoint);
             points.Add(WarpToLocation * scale);
