@@ -72,7 +72,7 @@ namespace RacerLevelEditor
 
             int width = System.Math.Abs((int)(UpperLeftCorner.X - LowerRightCorner.X));
             int height = System.Math.Abs((int)(UpperLeftCorner.Y - LowerRightCorner.Y));
-            Rectangle = new Rectangle((int)System.Math.Min(UpperLeftCorner.X, LowerRightCorner.X), (int)System.Math.Min(UpperLeftCorner.Y, LowerRightCorner.Y), width, height);
+            Rectangle = new Rectangle((int)UpperLeftCorner.X, (int)UpperLeftCorner.Y, width, height);
 
             m_segmentType = Template.SpecialSegmentType.Warpzone;
             Layer = layer;
